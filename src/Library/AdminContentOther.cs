@@ -11,7 +11,6 @@ using LitJson;
 using System.Xml.XPath;
 using System.Xml.Serialization;
 using CSRedis;
-using ThoughtWorks.QRCode.Codec;
 using Microsoft.AspNetCore.Http;
 using MySystemLib;
 

@@ -7,7 +7,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Web;
 using System.Xml.Serialization;
-using LitJSON;
+using LitJson;
 
 namespace Library
 {

@@ -9,7 +9,7 @@ using System.Security.Cryptography;
 using System.IO;
 using System.Text;
 using MySystemLib;
-using LitJSON;
+using LitJson;
 using System.Configuration;
 
 
@@ -17,7 +17,6 @@ using MySql.Data.MySqlClient;
 using Microsoft.Extensions.Caching.Memory;
 
 using System.Drawing.Imaging;
-using ThoughtWorks.QRCode.Codec;
 using System.Net.Mail;
 
 
