@@ -43,6 +43,8 @@ namespace Library.Tests
             string page = new make().indexPage("{include=\"head.html\"}<ul>{loop table=\"News\" limit=\"5\"}<li>{$v['Title']}</li>{/loop}</ul>{include=\"none.html\"}", "pc");
 
             Assert.Equal("<header>站点</header><ul></ul>", page);
+            Assert.Equal("<header>站点</header>{$type['ColName']}", new make().listPage("{include=\"head.html\"}{$type['ColName']}", "3", "News", "news", "1", "pc"));
+            Assert.Equal("<header>站点</header>{$v['Title']}", new make().detailPage("{include=\"head.html\"}{$v['Title']}", "3", "News", "news", "pc"));
         }
 
         [Fact]
