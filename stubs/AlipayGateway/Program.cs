@@ -12,7 +12,9 @@ namespace AlipayGateway
         private static readonly ConcurrentDictionary<string, decimal> trades = new ConcurrentDictionary<string, decimal>();
         private static readonly ConcurrentDictionary<string, string> tokens = new ConcurrentDictionary<string, string>();
 
-        public static string PublicKey => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "gateway_public_key.txt")).Trim();
+        private static readonly byte[] privateKey = Convert.FromBase64String(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "gateway_private_key.txt")).Trim());
+
+        public static readonly string PublicKey = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "gateway_public_key.txt")).Trim();
 
         public static void Main(string[] args)
         {
@@ -72,37 +74,37 @@ namespace AlipayGateway
                     if (string.IsNullOrEmpty(code))
                     {
                         node = "error_response";
-                        return Answer("40002", "Invalid Arguments", ("sub_code", "isv.code-invalid"), ("sub_msg", "授权码code无效"));
+                        return Reply("40002", "Invalid Arguments", ("sub_code", "isv.code-invalid"), ("sub_msg", "授权码code无效"));
                     }
                     string digits = string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(code)).Select(b => (b % 10).ToString()));
                     string token = "authusrB" + digits;
                     tokens[token] = "2088" + digits.Substring(0, 12);
-                    return Answer(null, null, ("access_token", token), ("user_id", tokens[token]), ("alipay_user_id", "20880" + digits.Substring(4, 11)));
+                    return Reply(null, null, ("access_token", token), ("user_id", tokens[token]), ("alipay_user_id", "20880" + digits.Substring(4, 11)));
                 case "alipay.user.info.share":
                     string userId;
                     if (!tokens.TryGetValue(form["auth_token"].ToString(), out userId))
                     {
-                        return Answer("20001", "Insufficient Token Permissions", ("sub_code", "aop.invalid-auth-token"), ("sub_msg", "无效的访问令牌"));
+                        return Reply("20001", "Insufficient Token Permissions", ("sub_code", "aop.invalid-auth-token"), ("sub_msg", "无效的访问令牌"));
                     }
                     return Success(("user_id", userId), ("nick_name", "用户" + userId.Substring(userId.Length - 4)), ("avatar", "https://tfs.alipayobjects.com/images/partner/" + userId),
                         ("gender", "m"), ("province", "浙江省"), ("city", "杭州市"), ("address", "西湖区"));
                 default:
                     node = "error_response";
-                    return Answer("40004", "Business Failed", ("sub_code", "isv.invalid-method"), ("sub_msg", "不存在的方法名"));
+                    return Reply("40004", "Business Failed", ("sub_code", "isv.invalid-method"), ("sub_msg", "不存在的方法名"));
             }
         }
 
         private static Dictionary<string, string> Success(params (string, string)[] fields)
         {
-            return Answer("10000", "Success", fields);
+            return Reply("10000", "Success", fields);
         }
 
         private static Dictionary<string, string> Failure(string subCode, string subMsg)
         {
-            return Answer("40004", "Business Failed", ("sub_code", subCode), ("sub_msg", subMsg));
+            return Reply("40004", "Business Failed", ("sub_code", subCode), ("sub_msg", subMsg));
         }
 
-        private static Dictionary<string, string> Answer(string code, string msg, params (string, string)[] fields)
+        private static Dictionary<string, string> Reply(string code, string msg, params (string, string)[] fields)
         {
             Dictionary<string, string> answer = new Dictionary<string, string>();
             if (code != null)
@@ -125,7 +127,7 @@ namespace AlipayGateway
             string content = JsonSerializer.Serialize(answer);
             using (RSA rsa = RSA.Create())
             {
-                rsa.ImportPkcs8PrivateKey(Convert.FromBase64String(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "gateway_private_key.txt")).Trim()), out _);
+                rsa.ImportPkcs8PrivateKey(privateKey, out _);
                 string sign = Convert.ToBase64String(rsa.SignData(Encoding.UTF8.GetBytes(content), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
                 return "{\"" + node + "\":" + content + ",\"sign\":\"" + sign + "\"}";
             }
