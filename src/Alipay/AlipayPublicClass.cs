@@ -14,6 +14,7 @@ namespace Alipay
     public class AlipayPublicClass
     {
         private HttpContext _context;
+        private static readonly Lazy<CSRedis.CSRedisClient> csredis = new Lazy<CSRedis.CSRedisClient>(() => new CSRedis.CSRedisClient(Library.ConfigurationManager.AppSettings["RedisConnStr"].ToString()));
         public AlipayPublicClass(HttpContext context)
         {
             _context = context;
@@ -86,8 +87,7 @@ namespace Alipay
                     {
                         if (IsRedis)
                         {
-                            var csredis = new CSRedis.CSRedisClient(Library.ConfigurationManager.AppSettings["RedisConnStr"].ToString());
-                            RedisHelper.Initialization(csredis);
+                            RedisHelper.Initialization(csredis.Value);
                             RedisHelper.LPush("PayCallBack", "{\"out_trade_no\":\"" + out_trade_no + "\",\"transaction_id\":\"" + alipay_trade_no + "\",\"total_fee\":\"" + total_fee.ToString() + "\",\"pay_mode\":\"1\",\"openid\":\"\",\"attach\":\"\"}");
                         }
                         else
@@ -127,8 +127,7 @@ namespace Alipay
                     {
                         if (IsRedis)
                         {
-                            var csredis = new CSRedis.CSRedisClient(Library.ConfigurationManager.AppSettings["RedisConnStr"].ToString());
-                            RedisHelper.Initialization(csredis);
+                            RedisHelper.Initialization(csredis.Value);
                             RedisHelper.LPush("PayCallBack", "{\"out_trade_no\":\"" + out_trade_no + "\",\"transaction_id\":\"" + alipay_trade_no + "\",\"total_fee\":\"" + total_fee.ToString() + "\",\"pay_mode\":\"1\",\"openid\":\"\",\"attach\":\"\"}");
                         }
                         else
@@ -179,11 +178,11 @@ namespace Alipay
             request.BizContent = "{" +
             "\"out_biz_no\":\"" + PayNo + "\"," +
             "\"payee_type\":\"ALIPAY_LOGONID\"," +
-            "\"payee_account\":\"" + Account + "\"," +
-            "\"amount\":\"" + Amount + "\"," +
-            "\"payer_show_name\":\"" + Title + "\"," +
-            "\"payee_real_name\":\"" + Name + "\"," +
-            "\"remark\":\"" + Remark + "\"" +
+            "\"payee_account\":\"" + HttpUtility.JavaScriptStringEncode(Account) + "\"," +
+            "\"amount\":\"" + HttpUtility.JavaScriptStringEncode(Amount) + "\"," +
+            "\"payer_show_name\":\"" + HttpUtility.JavaScriptStringEncode(Title) + "\"," +
+            "\"payee_real_name\":\"" + HttpUtility.JavaScriptStringEncode(Name) + "\"," +
+            "\"remark\":\"" + HttpUtility.JavaScriptStringEncode(Remark) + "\"" +
             "}";
             Library.function.WriteLog("请求参数：" + request.BizContent, "单笔转账到支付宝账户");
             AlipayFundTransToaccountTransferResponse response = client.Execute(request);
@@ -289,7 +288,6 @@ namespace Alipay
                 {
                     Library.function.WriteCookieNoDES(_context, "AlipayUserId", AlipayUserId);
                     Library.function.WriteCookieNoDES(_context, "AlipayShortUserId", AlipayShortUserId);
-                    Library.function.WriteCookieNoDES(_context, "AlipayUserId", userinfoResponse.UserId);
                     Library.function.WriteCookieNoDES(_context, "AlipayAvatar", userinfoResponse.Avatar);
                     Library.function.WriteCookieNoDES(_context, "AlipayNickName", userinfoResponse.NickName);
                     Library.function.WriteCookieNoDES(_context, "AlipayProvince", userinfoResponse.Province);
@@ -317,7 +315,7 @@ namespace Alipay
             IAopClient client = new DefaultAopClient("https://openapi.alipay.com/gateway.do", AppId, PrivateKey, "json", "1.0", "RSA2", PublicKey, "utf-8", false);
             AlipayTradeCreateRequest request = new AlipayTradeCreateRequest();
             request.SetNotifyUrl(Notify_Url);
-            request.BizContent = "{" + "\"out_trade_no\":\"" + OrderNo + "\"," + "\"total_amount\":" + Amount + "," + "\"subject\":\"" + Subject + "\"," + "\"buyer_id\":\"" + BuyerId + "\"," + "}";
+            request.BizContent = "{" + "\"out_trade_no\":\"" + OrderNo + "\"," + "\"total_amount\":" + Amount + "," + "\"subject\":\"" + Subject + "\"," + "\"buyer_id\":\"" + BuyerId + "\"" + "}";
             string result = "";
             try
             {
@@ -447,13 +445,13 @@ namespace Alipay
             AlipayUserInfoShareResponse userinfoResponse = client.Execute(request, oauthTokenResponse.AccessToken);
             Library.function.WriteLog(userinfoResponse.Body, "获取支付宝用户信息");
             string json = "{";
-            json = json + "\"UserId\":\"" + oauthTokenResponse.UserId + "\",";
-            json = json + "\"AlipayUserId\":\"" + oauthTokenResponse.AlipayUserId + "\",";
-            json = json + "\"NickName\":\"" + userinfoResponse.NickName + "\",";
-            json = json + "\"Avatar\":\"" + userinfoResponse.Avatar + "\",";
-            json = json + "\"Gender\":\"" + userinfoResponse.Gender + "\",";
-            json = json + "\"Province\":\"" + userinfoResponse.Province + "\",";
-            json = json + "\"City\":\"" + userinfoResponse.City + "\"";
+            json = json + "\"UserId\":\"" + HttpUtility.JavaScriptStringEncode(oauthTokenResponse.UserId) + "\",";
+            json = json + "\"AlipayUserId\":\"" + HttpUtility.JavaScriptStringEncode(oauthTokenResponse.AlipayUserId) + "\",";
+            json = json + "\"NickName\":\"" + HttpUtility.JavaScriptStringEncode(userinfoResponse.NickName) + "\",";
+            json = json + "\"Avatar\":\"" + HttpUtility.JavaScriptStringEncode(userinfoResponse.Avatar) + "\",";
+            json = json + "\"Gender\":\"" + HttpUtility.JavaScriptStringEncode(userinfoResponse.Gender) + "\",";
+            json = json + "\"Province\":\"" + HttpUtility.JavaScriptStringEncode(userinfoResponse.Province) + "\",";
+            json = json + "\"City\":\"" + HttpUtility.JavaScriptStringEncode(userinfoResponse.City) + "\"";
             json = json + "}";
             return json;
         }

@@ -104,11 +104,11 @@ namespace Alipay
             request.BizContent = "{" +//必选
                                  "\"out_biz_no\":\"" + OrderNo + "\"," +    //必选
                                  "\"payee_type\":\"ALIPAY_LOGONID\"," +     //必选
-                                 "\"payee_account\":\"" + Account + "\"," +  //必选
-                                 "\"amount\":\"" + Amount + "\"," +        //必选
-                                 "\"payer_show_name\":\"" + Title + "\"," +
-                                 "\"payee_real_name\":\"" + Name + "\"," +
-                                 "\"remark\":\"" + Remark + "\"" +
+                                 "\"payee_account\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(Account) + "\"," +  //必选
+                                 "\"amount\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(Amount) + "\"," +        //必选
+                                 "\"payer_show_name\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(Title) + "\"," +
+                                 "\"payee_real_name\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(Name) + "\"," +
+                                 "\"remark\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(Remark) + "\"" +
                                  "}";
 
             Library.function.WriteLog("请求参数：" + request.BizContent, "单笔转账到支付宝账户");
@@ -157,7 +157,7 @@ namespace Alipay
             "\"out_trade_no\":\"" + OrderNo + "\"," +
             "\"total_amount\":" + Amount + "," +
             "\"subject\":\"" + Subject + "\"," +//订单标题
-            "\"buyer_id\":\"" + BuyerId + "\"," +//买家的支付宝唯一用户号，2088开头的16位纯数字，可以通过alipay.system.oauth.token获取
+            "\"buyer_id\":\"" + BuyerId + "\"" +//买家的支付宝唯一用户号，2088开头的16位纯数字，可以通过alipay.system.oauth.token获取
             "}";
 
             string Body = "";
@@ -341,13 +341,13 @@ namespace Alipay
             // UserId and AlipayUserId come from the token response, and the rest from the profile
             // response. Null fields are written as empty strings.
             string json = "{";
-            json += "\"UserId\":\"" + response.UserId + "\",";
-            json += "\"AlipayUserId\":\"" + response.AlipayUserId + "\",";
-            json += "\"NickName\":\"" + response1.NickName + "\",";
-            json += "\"Avatar\":\"" + response1.Avatar + "\",";
-            json += "\"Gender\":\"" + response1.Gender + "\",";
-            json += "\"Province\":\"" + response1.Province + "\",";
-            json += "\"City\":\"" + response1.City + "\"";
+            json += "\"UserId\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response.UserId) + "\",";
+            json += "\"AlipayUserId\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response.AlipayUserId) + "\",";
+            json += "\"NickName\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.NickName) + "\",";
+            json += "\"Avatar\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.Avatar) + "\",";
+            json += "\"Gender\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.Gender) + "\",";
+            json += "\"Province\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.Province) + "\",";
+            json += "\"City\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.City) + "\"";
             json += "}";
 
             return json;

@@ -98,7 +98,7 @@ namespace Library
                 try
                 {
                     MySqlDataAdapter myDatAdapter = new MySqlDataAdapter();
-                    myDatAdapter.InsertCommand = new MySqlCommand(sqlstr, myConnection);
+                    myDatAdapter.SelectCommand = new MySqlCommand(sqlstr, myConnection);
                     MySqlCommandBuilder myComBuilder = new MySqlCommandBuilder(myDatAdapter);
 
                     DataTable mydt = new DataTable();
@@ -110,7 +110,7 @@ namespace Library
                 catch (Exception e)
                 {
                     function.WriteLog(DateTime.Now.ToString() + " 函数：update(返回记录集(DataTable))   " + e.ToString());
-
+                    throw;
                 }
                 myConnection.Close();
                 myConnection.Dispose();
@@ -143,6 +143,7 @@ namespace Library
             catch (Exception e)
             {
                 function.WriteLog(DateTime.Now.ToString() + " 函数：op(返回记录集)   " + e.ToString() + "\r\n" + sqlstr);
+                throw;
             }
         }
 
@@ -175,6 +176,7 @@ namespace Library
             catch (Exception e)
             {
                 function.WriteLog(DateTime.Now.ToString() + " 函数：op(返回记录集)   " + e.ToString() + "\r\n" + sqlstr);
+                throw;
             }
         }
     }

@@ -119,6 +119,7 @@ namespace Library
             catch (Exception ex)
             {
 				function.WriteLog(System.DateTime.Now.ToString()  + " 函数：op(返回记录集)   " + ex.ToString() + "\r\n" + sqlstr);
+				throw;
             }
         }
 
@@ -152,6 +153,7 @@ namespace Library
             catch (Exception ex)
             {
 				function.WriteLog(System.DateTime.Now.ToString() + " 函数：op(返回记录集)   " + ex.ToString() + "\r\n" + sqlstr);
+				throw;
             }
         }
 	}

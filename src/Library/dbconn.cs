@@ -130,7 +130,7 @@ namespace Library
             catch (Exception e)
             {
                 function.WriteLog(DateTime.Now.ToString() + " 函数：op(返回记录集)   " + e.ToString() + "\r\n" + sqlstr);
-
+                throw;
             }
         }
 
@@ -163,7 +163,7 @@ namespace Library
             catch (Exception e)
             {
                 function.WriteLog(DateTime.Now.ToString() + " 函数：op(返回记录集)   " + e.ToString() + "\r\n" + sqlstr);
-
+                throw;
             }
         }
         /// <summary>
@@ -210,7 +210,7 @@ namespace Library
             MemoryCache myCache = cache;
 
 
-            myCache.Set(key, val);
+            myCache.Set(key, val, new MemoryCacheEntryOptions().SetAbsoluteExpiration(endtime));
         }
         /// <summary>
         /// 获得缓存
@@ -346,7 +346,7 @@ namespace Library
             DES.Padding = PaddingMode.Zeros;
             ICryptoTransform DESDecrypt = DES.CreateDecryptor();
             byte[] Buffer = Convert.FromBase64String(a_strString);
-            return Encoding.UTF8.GetString(DESDecrypt.TransformFinalBlock(Buffer, 0, Buffer.Length));
+            return Encoding.UTF8.GetString(DESDecrypt.TransformFinalBlock(Buffer, 0, Buffer.Length)).TrimEnd('\0');
         }
 
 

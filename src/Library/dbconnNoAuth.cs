@@ -79,6 +79,7 @@ namespace Library
             catch (Exception ex)
             {
                 function.WriteLog($"{DateTime.Now} 函数：op(返回记录集)   {ex.ToString()}\r\n{ sqlstr}");
+                throw;
             }
         }
         public static void op(string sqlstr, MySql.Data.MySqlClient.MySqlParameter[] pc) //执行一条INSERT、UPDATE或DELETE语句
@@ -104,6 +105,7 @@ namespace Library
             catch (Exception ex)
             {
                 function.WriteLog($"{DateTime.Now} 函数：op(返回记录集)   {ex.ToString()}\r\n{ sqlstr}");
+                throw;
             }
         }
         public static void InsertCache(string key, Object val)
@@ -119,7 +121,7 @@ namespace Library
         public static void InsertCache(string key, Object val, DateTime endtime)
         {
             //缓存
-            Microsoft.Extensions.Caching.Memory.CacheExtensions.Set(_cache, key, val);
+            Microsoft.Extensions.Caching.Memory.CacheExtensions.Set(_cache, key, val, new Microsoft.Extensions.Caching.Memory.MemoryCacheEntryOptions().SetAbsoluteExpiration(endtime));
         }
         public static string GetCache(string key)
         {
@@ -177,7 +179,7 @@ namespace Library
             DES.Padding = System.Security.Cryptography.PaddingMode.Zeros;
             System.Security.Cryptography.ICryptoTransform DESEncrypt = DES.CreateDecryptor();
             byte[] Buffer = Convert.FromBase64String(a_strString);
-            return System.Text.Encoding.UTF8.GetString(DESEncrypt.TransformFinalBlock(Buffer, 0, Buffer.Length));
+            return System.Text.Encoding.UTF8.GetString(DESEncrypt.TransformFinalBlock(Buffer, 0, Buffer.Length)).TrimEnd('\0');
         }
         public static string AesEncrypt(string str, string key)
         {
@@ -211,7 +213,7 @@ namespace Library
                 return "";
             }
             if (string.IsNullOrEmpty(str)) return null;
-            Byte[] toEncryptArray = System.Text.Encoding.UTF8.GetBytes(str);
+            Byte[] toEncryptArray = Convert.FromHexString(str);
 
             System.Security.Cryptography.RijndaelManaged rm = new System.Security.Cryptography.RijndaelManaged
             {
@@ -222,12 +224,7 @@ namespace Library
 
             System.Security.Cryptography.ICryptoTransform cTransform = rm.CreateDecryptor();
             Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            foreach (byte b in resultArray)
-            {
-                sb.AppendFormat("{0:x2}", b);
-            }
-            return sb.ToString();
+            return System.Text.Encoding.UTF8.GetString(resultArray);
         }
     }
 }

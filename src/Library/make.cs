@@ -266,13 +266,13 @@ namespace Library
                             string[] notinarr = notin.Split(',');
                             foreach (string id in notinarr)
                             {
-                                DataTable tempdt = dbconn.dtable("select Id from Col where ColId like concat((select ColId from Col where Id=" + id + "),'%')");
+                                DataTable tempdt = dbconn.dtable("select ColId from Col where ColId like concat((select ColId from Col where Id=" + id + "),'%')");
                                 foreach (DataRow tempdr in tempdt.Rows)
                                 {
-                                    colids = colids + tempdr["Id"] + ",";
+                                    colids = colids + ",'" + tempdr["ColId"] + "'";
                                 }
                             }
-                            condition = condition + @" and ColId not in ('" + colids.TrimEnd(',') + "')";
+                            condition = condition + @" and ColId not in (''" + colids + ")";
                         }
                     }
                     if (table == "Col")
@@ -1325,7 +1325,7 @@ namespace Library
                 {
                     tablekey = vs[3].Trim('\'');
                 }
-                DataTable getkeydt = dbconn.dtable("select " + tablecolumn + " from " + tablename + " where " + tablekey + "=" + thisv);
+                DataTable getkeydt = dbconn.dtable("select " + QuoteName(tablecolumn) + " from " + QuoteName(tablename) + " where " + QuoteName(tablekey) + "=?v", new MySql.Data.MySqlClient.MySqlParameter[] { new MySql.Data.MySqlClient.MySqlParameter("?v", thisv.Trim('\'')) });
                 if (getkeydt.Rows.Count > 0)
                 {
                     thisv = getkeydt.Rows[0][0].ToString();
@@ -1346,7 +1346,7 @@ namespace Library
                     funstr = thistag.Value;
                     string[] strarr = temv.Replace(funstr, "").Replace("{/if}", "").Split(new string[] { "{else}" }, StringSplitOptions.None);
                     string str1 = strarr[0];
-                    string str2 = strarr[1];
+                    string str2 = strarr.Length > 1 ? strarr[1] : "";
                     funstr = funstr.Replace("{if(", "");
                     funstr = funstr.Replace(")}", "");
                     //判断等于

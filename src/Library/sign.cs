@@ -35,14 +35,14 @@ namespace Library
         }
 
 
-        public string sign(Dictionary<string, string> dic, string sign, string secret = "YOUR_SIGN_SECRET")
+        public string sign(Dictionary<string, string> dic, string sign, string secret = null)
         {
             if (MySystemLib.SystemPublicFuction.check() == false)
             {
                 return "";
             }
             string code = "";
-            string result = checkSign(dic, secret);
+            string result = checkSign(dic, secret ?? (string)ConfigurationManager.AppSettings["SignSecret"]);
             if (SignEquals(sign, result))
             {
                 code = "1";

@@ -20,7 +20,7 @@ namespace Library
                 string paras = "[";
                 foreach (string mobile in mobiles)
                 {
-                    paras += "{\"mobile\":\"" + mobile + "\",\"content\":\"" + content + "\"},";
+                    paras += "{\"mobile\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(mobile) + "\",\"content\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(content) + "\"},";
                      function.WriteLog(mobile, "联逾通知消息返回");
                 }
 
@@ -30,7 +30,7 @@ namespace Library
 				 
 
                 string url = "http://203.0.113.10:8022/sms/CustomSendMsg";
-                string para = "userId=" + userId + "&password=" + function.MD532(pwd) + "&params=" + paras;
+                string para = "userId=" + userId + "&password=" + function.MD532(pwd) + "&params=" + System.Web.HttpUtility.UrlEncode(paras);
                 string strContentType = "application/x-www-form-urlencoded";
 
                 string res = function.PostWebRequest(url, para, strContentType);
@@ -119,7 +119,7 @@ namespace Library
                 content = "【" + signName + "】" + content;
 				function.WriteLog(content, "联逾验证码返回");
                 string url = "http://203.0.113.10:8022/sms/SendMsg";
-                string para = "userId=" + userId + "&password=" + function.MD532(pwd) + "&mobile=" + mobile + "&content=" + content;
+                string para = "userId=" + userId + "&password=" + function.MD532(pwd) + "&mobile=" + System.Web.HttpUtility.UrlEncode(mobile) + "&content=" + System.Web.HttpUtility.UrlEncode(content);
                 string strContentType = "application/x-www-form-urlencoded";
 
                 string res = function.PostWebRequest(url, para, strContentType);

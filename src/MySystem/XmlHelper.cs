@@ -25,10 +25,13 @@ namespace MySystem
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    xmlSerializer.Serialize(ms, obj);
+                    // 不缩进输出，值里的空格和换行原样保留
+                    using (XmlWriter writer = XmlWriter.Create(ms, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+                    {
+                        xmlSerializer.Serialize(writer, obj);
+                    }
                     result = Encoding.UTF8.GetString(ms.ToArray());
                 }
-                result = ClearTrim(result);
             }
             catch (Exception ex)
             {

@@ -134,7 +134,7 @@ namespace AlipayGateway
         }
 
         /// <summary>
-        /// biz_content read leniently, as the real gateway does (CreateTrade sends a trailing comma).
+        /// biz_content read as strict JSON: a malformed one fails the request.
         /// </summary>
         private static Dictionary<string, string> ReadBizContent(string bizContent)
         {
@@ -143,7 +143,7 @@ namespace AlipayGateway
             {
                 return biz;
             }
-            using (JsonDocument doc = JsonDocument.Parse(bizContent, new JsonDocumentOptions { AllowTrailingCommas = true }))
+            using (JsonDocument doc = JsonDocument.Parse(bizContent))
             {
                 foreach (JsonProperty property in doc.RootElement.EnumerateObject())
                 {

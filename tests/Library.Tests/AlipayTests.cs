@@ -127,15 +127,37 @@ namespace Library.Tests
         {
             string orderNo = "R" + Guid.NewGuid().ToString("N");
             var redis = new CSRedis.CSRedisClient((string)ConfigurationManager.AppSettings["RedisConnStr"]);
+            int Connections() => redis.NodesServerManager.ClientList().Sum(node => node.value.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
             string tampered = Merchant.SignedNotice(Merchant.Notice(orderNo + "x")).Replace("trade_no=2024", "trade_no=2025");
 
             Assert.Equal("success", new AlipayPublicClass(new DefaultHttpContext()).PayCallBack2(Merchant.PublicKey, Merchant.SignedNotice(Merchant.Notice(orderNo)), true));
             Assert.Equal("fail", new AlipayPublicClass(new DefaultHttpContext()).PayCallBack2(Merchant.PublicKey, tampered, true));
+            int before = Connections();
+            Assert.Equal("success", new AlipayPublicClass(new DefaultHttpContext()).PayCallBack2(Merchant.PublicKey, Merchant.SignedNotice(Merchant.Notice("Q" + Guid.NewGuid().ToString("N"))), true));
+            Assert.Equal("success", new AlipayPublicClass(new DefaultHttpContext()).PayCallBack2(Merchant.PublicKey, Merchant.SignedNotice(Merchant.Notice("Q" + Guid.NewGuid().ToString("N"))), true));
+            Assert.Equal(before, Connections());
 
             string[] records = redis.LRange("PayCallBack", 0, -1);
             Assert.Single(records, r => r.Contains(orderNo));
             Assert.DoesNotContain(records, r => r.Contains(orderNo + "x"));
             Assert.DoesNotContain(orderNo, Records());
+        }
+
+        [Fact]
+        public void DoubleParametersUseAPointInAnyCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var parameters = new AopDictionary();
+                parameters.Add("total_amount", (object)12.5);
+                Assert.Equal("12.5", parameters["total_amount"]);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -191,9 +213,11 @@ namespace Library.Tests
         {
             string byClass = new AlipayPublicClass(new DefaultHttpContext()).TransferToAccount(AppId, Merchant.PrivateKeyPkcs8, GatewayKey, "buyer@example.com", "1.00", "商城");
             string byMethod = new AlipayPublicMethod().TransferToAccount(AppId, Merchant.PrivateKeyPkcs8, GatewayKey, "", "1.00");
+            string quotedRemark = new AlipayPublicMethod().TransferToAccount(AppId, Merchant.PrivateKeyPkcs8, GatewayKey, "buyer@example.com", "1.00", "商城", "王\\五", "\"双十一\"返现");
 
             Assert.Matches("^success\\|\\d{25}$", byClass);
             Assert.Equal("Business Failed收款账号不存在", byMethod);
+            Assert.Matches("^success\\|\\d{25}$", quotedRemark);
         }
 
         [Fact]
@@ -246,6 +270,7 @@ namespace Library.Tests
             Assert.Matches("AlipayShortUserId=2088\\d{12};", cookies);
             string authCookies = string.Join(";", withCodeAuth.Response.Headers.SetCookie.ToArray());
             Assert.Contains(cookies.Split(';').First(c => c.StartsWith("AlipayShortUserId")), authCookies);
+            Assert.Equal(cookies.Split(';').First(c => c.StartsWith("AlipayUserId")), Assert.Single(withCodeAuth.Response.Headers.SetCookie, c => c.StartsWith("AlipayUserId=")).Split(';').First());
             Assert.Matches("AlipayNickName=%E7%94%A8%E6%88%B7\\d{4};", authCookies);
             Assert.Contains("AlipayCity=%E6%9D%AD%E5%B7%9E%E5%B8%82;", authCookies);
             Assert.Equal(302, withoutCode.Response.StatusCode);

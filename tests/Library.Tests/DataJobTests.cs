@@ -52,12 +52,12 @@ namespace Library.Tests
         }
 
         [Fact]
-        public void BadStatementGivesAnEmptyTableAndALogLine()
+        public void BadStatementGivesAnEmptyTableOrThrowsAndALogLine()
         {
             string bad = "select * from no_such_table_" + Guid.NewGuid().ToString("N");
 
             DataTable table = dbconnNoAuth.dtable(bad);
-            dbconnNoAuth.op(bad + "_op", new MySqlParameter[0]);
+            Assert.Throws<MySqlException>(() => dbconnNoAuth.op(bad + "_op", new MySqlParameter[0]));
 
             Assert.Empty(table.Rows);
             string log = string.Concat(Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "log")).Select(File.ReadAllText));

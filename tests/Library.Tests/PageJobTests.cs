@@ -52,9 +52,9 @@ namespace Library.Tests
         {
             string content = "{fun newstr(abc,def,5)}|{fun date(2024-01-02 03:04:05,'yyyy/MM/dd')}|{fun noenter(a\nb)}|"
                 + "{if(equal(1,1))}same{else}other{/if}|{if(number_more_than(2,10))}more{else}less{/if}|{if(datetime_less_than(2024-01-01,2024-02-01))}before{else}after{/if}|"
-                + "{fun valbykey(7,'News','Title')}|{fun recordcount('News')}";
+                + "{if(equal(1,2))}only{/if}|{fun valbykey(7,'News','Title')}|{fun recordcount('News')}";
 
-            Assert.Equal("abc,d|2024/01/02|ab|same|less|before|7|0", new make().funcReplace(content));
+            Assert.Equal("abc,d|2024/01/02|ab|same|less|before||7|0", new make().funcReplace(content));
         }
 
         [Fact]
@@ -84,7 +84,7 @@ namespace Library.Tests
         [Fact]
         public void WeChatPayXmlRoundTripsUnderTheXmlRootAndRefusesAnotherRoot()
         {
-            var model = new UniformOrderResultModel { return_code = "SUCCESS", prepay_id = "wx201410272009395522657a690389285100" };
+            var model = new UniformOrderResultModel { return_code = "SUCCESS", return_msg = "两个  空格\n换行", prepay_id = "wx201410272009395522657a690389285100" };
 
             string xml = XmlHelper.XmlSerialize(model);
             UniformOrderResultModel back = XmlHelper.XmlDeserialize<UniformOrderResultModel>(xml);
@@ -92,6 +92,7 @@ namespace Library.Tests
             Assert.Contains("<return_code>SUCCESS</return_code>", xml);
             Assert.Matches("^<\\?xml[^>]*\\?><xml ", xml);
             Assert.Equal("wx201410272009395522657a690389285100", back.prepay_id);
+            Assert.Equal("两个  空格\n换行", back.return_msg);
             Assert.Throws<InvalidOperationException>(() => XmlHelper.XmlDeserialize<UniformOrderResultModel>("<root><return_code>FAIL</return_code></root>"));
         }
     }

@@ -65,8 +65,8 @@ namespace Aop.Api
             else if (value is Double?)
             {
                 Double? doubleValue = value as Double?;
-                // Double.ToString formats with the current culture.
-                strValue = doubleValue.Value.ToString();
+                // Double.ToString formats with the invariant culture, so the decimal separator is always a point.
+                strValue = doubleValue.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             }
             else if (value is Boolean?)
