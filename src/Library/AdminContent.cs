@@ -250,7 +250,7 @@ namespace Library
             //判断如果分表就走分表逻辑
             if (IsPartition == "1")
             {
-                dr = QueryList("*", TableName, "1=1" + AddSql + "", OrderBy, PageNum, PageSize);
+                dr = QueryList("*", TableName, "1=1" + AddSql + "", OrderBy, PageNum, PageSize, parList.ToArray());
             }
             else
             {
@@ -598,11 +598,11 @@ namespace Library
         /// <param name="PageNum">第几页</param>
         /// <param name="PageSize">每页数量</param>
         /// <returns></returns>
-        public DataTable QueryList(string Fields, string TableName, string Condition, string OrderBy, int PageNum, int PageSize)
+        public DataTable QueryList(string Fields, string TableName, string Condition, string OrderBy, int PageNum, int PageSize, params MySqlParameter[] pc)
         {
             DataTable dtL = new DataTable();
             //查出所有这个表带有的子表
-            var dttable = dbconn.dtable("select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) });
+            var dttable = dbconn.dtable("select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) });
             if (dttable.Rows.Count > 0)
             {
                 if (dttable.Rows.Count == 1)
@@ -612,13 +612,13 @@ namespace Library
                     {
                         int StartRow = (PageNum - 1) * PageSize + 1;
                         int EndRow = StartRow + PageSize - 1;
-                        sql = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + " where " + Condition + ") tb where rownum between " + StartRow.ToString() + " and " + EndRow.ToString();
+                        sql = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + " where " + Condition + ") tb where rownum between " + StartRow.ToString() + " and " + EndRow.ToString();
                     }
                     else
                     {
-                        sql = "select top " + PageSize + " " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy;
+                        sql = "select " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy + " limit " + PageSize;
                     }
-                    dtL = dbconn.dtable(sql);
+                    dtL = dbconn.dtable(sql, pc);
                 }
                 else
                 {
@@ -630,7 +630,7 @@ namespace Library
                         {
                             var tmpTable = dttable.Rows[i]["TableEnName"].ToString();
                             var Append = tmpTable.Replace(TableName, "");
-                            var iAppend = int.Parse(Append);
+                            var iAppend = string.IsNullOrEmpty(Append) ? 1 : int.Parse(Append);
                             if (iAppend == 1)
                             {
                                 Append = "";
@@ -640,17 +640,16 @@ namespace Library
                             {
                                 var StartRow = (PageNum - 1) * iCount + 1;
                                 var EndRow = StartRow + iCount - 1;
-                                sql = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + Append + " where " + Condition + ") tb where rownum between " + StartRow.ToString() + " and " + EndRow.ToString();
+                                sql = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + Append + " where " + Condition + ") tb where rownum between " + StartRow.ToString() + " and " + EndRow.ToString();
                             }
                             else
                             {
-                                sql = "select top " + iCount + " " + Fields + " from " + TableName + Append + " where " + Condition + " order by " + OrderBy;
-                                dtL.Rows.Add(dbconn.dtable(sql).Rows);
+                                sql = "select " + Fields + " from " + TableName + Append + " where " + Condition + " order by " + OrderBy + " limit " + iCount;
                             }
-                            var dbN = dbconn.dtable(sql);
+                            var dbN = dbconn.dtable(sql, pc);
                             if (dbN.Rows.Count > 0)
                             {
-                                dtL.Rows.Add(dbN.Rows);
+                                dtL.Merge(dbN);
                                 if (dtL.Rows.Count >= PageSize)
                                     break;
                             }
@@ -662,17 +661,17 @@ namespace Library
                         {
                             var tmpTable = dttable.Rows[i]["TableEnName"].ToString();
                             var Append = tmpTable.Replace(TableName, "");
-                            var iAppend = int.Parse(Append);
+                            var iAppend = string.IsNullOrEmpty(Append) ? 1 : int.Parse(Append);
                             if (iAppend == 1)
                             {
                                 Append = "";
                             }
                             var iCount = PageSize - dtL.Rows.Count;
-                            sql = "select top " + iCount + " " + Fields + " from " + TableName + Append + " where " + Condition + " order by " + OrderBy;
-                            var dtN = dbconn.dtable(sql);
+                            sql = "select " + Fields + " from " + TableName + Append + " where " + Condition + " order by " + OrderBy + " limit " + iCount;
+                            var dtN = dbconn.dtable(sql, pc);
                             if (dtN.Rows.Count > 0)
                             {
-                                dtL.Rows.Add(dtN.Rows);
+                                dtL.Merge(dtN);
                                 if (dtL.Rows.Count >= PageSize)
                                     break;
                             }
@@ -693,19 +692,19 @@ namespace Library
         {
             DataTable dt = new DataTable();
             //查出所有这个表带有的子表
-            var dttable = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) });
+            var dttable = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) });
             if (dttable.Rows.Count > 0)
             {
                 for (int i = 0; i < dttable.Rows.Count; i++)
                 {
                     var tmpTable = dttable.Rows[i]["TableEnName"].ToString();
                     var Append = tmpTable.Replace(TableName, "");
-                    var iAppend = int.Parse(Append);
+                    var iAppend = string.IsNullOrEmpty(Append) ? 1 : int.Parse(Append);
                     if (iAppend == 1)
                     {
                         Append = "";
                     }
-                    var sql = "select top 1 " + Fields + " from " + TableName + Append + " where " + Condition + " order by Id desc";
+                    var sql = "select " + Fields + " from " + TableName + Append + " where " + Condition + " order by Id desc limit 1";
                     dt = dbconn.dtable(sql);
                     if (dt.Rows.Count > 0)
                     {
@@ -749,7 +748,7 @@ namespace Library
             if (Count > 0)
             {
                 //加载最新的分表
-                DataTable dt = dbconn.dtable("select top 1 TableEnName,StartId,EndId from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) });
+                DataTable dt = dbconn.dtable("select TableEnName,StartId,EndId from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc limit 1", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) });
                 if (dt.Rows.Count > 0)
                 {
                     if ((int.Parse(dt.Rows[0]["EndId"].ToString()) - int.Parse(dt.Rows[0]["StartId"].ToString()) - 1) >= Count)
@@ -762,10 +761,8 @@ namespace Library
                             //如果之前的表存在以数字结尾，那么我们要把数字+1
                             var iAddNum = int.Parse(AddNum) + 1;
                             var iEndId = int.Parse(dt.Rows[0]["EndId"].ToString()) + 1;
-                            dbconn.op("select * into " + TableName + iAddNum.ToString() + " from " + TableName + " where 1=2;" +
-                                      "ALTER TABLE " + TableName + iAddNum.ToString() + " drop column Id;" +
-                                      "ALTER TABLE " + TableName + iAddNum.ToString() + " add Id int IDENTITY(" + dt.Rows[0]["StartId"].ToString() + ",1) not null;" +
-                                      "Alter table " + TableName + iAddNum.ToString() + " add primary key(Id)");
+                            dbconn.op("create table " + TableName + iAddNum.ToString() + " like " + TableName + ";" +
+                                      "ALTER TABLE " + TableName + iAddNum.ToString() + " auto_increment=" + iEndId.ToString());
                             TableName = TableName + iAddNum.ToString();
                             //将新表添加数据库
                             dbconn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values (?TableEnName," + iEndId.ToString() + "," + iEndId.ToString() + ")", new MySqlParameter[] { SetSqlParameter("TableEnName", MySqlDbType.VarChar, TableName) });
@@ -776,9 +773,9 @@ namespace Library
                         //自动修改表的结束主键等于最大条数主键
                         var NewEndId = int.Parse(dt.Rows[0]["EndId"].ToString()) + 1;
                         dbconn.op("update sys_BigTableList set EndId=" + NewEndId.ToString() + " where TableEnName=?TableEnName", new MySqlParameter[] { SetSqlParameter("TableEnName", MySqlDbType.VarChar, dt.Rows[0]["TableEnName"].ToString()) });
+                        TableName = dt.Rows[0]["TableEnName"].ToString();
                     }
                 }
-                TableName = dt.Rows[0]["TableEnName"].ToString();
             }
             return TableName;
         }

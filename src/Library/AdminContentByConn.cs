@@ -223,7 +223,7 @@ namespace Library
             DataTable list = new DataTable();
             if (IsPartition == "1")
             {
-                list = QueryList("*", TableName, "1=1" + SqlCondition, OrderBy, PageNum, PageSize);
+                list = QueryList("*", TableName, "1=1" + SqlCondition, OrderBy, PageNum, PageSize, sp.ToArray());
             }
             else
             {
@@ -573,10 +573,10 @@ namespace Library
         /// <summary>
         /// 通过大表查询 TableName必须是xxxxx1
         /// </summary>
-        public DataTable QueryList(string Fields, string TableName, string Condition, string OrderBy, int PageNum, int PageSize)
+        public DataTable QueryList(string Fields, string TableName, string Condition, string OrderBy, int PageNum, int PageSize, params MySqlParameter[] pc)
         {
             DataTable dt = new DataTable();
-            DataTable tablelist = CustomerSqlConn.dtable("select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }, _connstr);
+            DataTable tablelist = CustomerSqlConn.dtable("select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }, _connstr);
             if (tablelist.Rows.Count > 0)
             {
                 //只有一个表的时候普通查询
@@ -587,14 +587,14 @@ namespace Library
                     {
                         int Skip = (PageNum - 1) * PageSize + 1;
                         int Take = Skip + PageSize - 1;
-                        sql = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + " where " + Condition + ") tb where rownum between " + Skip + " and " + Take;
+                        sql = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + " where " + Condition + ") tb where rownum between " + Skip + " and " + Take;
                     }
                     else
                     {
-                        sql = "select top " + PageSize + " " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy;
+                        sql = "select " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy + " limit " + PageSize;
                     }
 
-                    dt = CustomerSqlConn.dtable(sql, _connstr);
+                    dt = CustomerSqlConn.dtable(sql, pc, _connstr);
 
                 }
                 else
@@ -607,7 +607,7 @@ namespace Library
                         {
                             string table = tablelist.Rows[i]["TableEnName"].ToString();
                             string index = table.Replace(TableName, "");
-                            int _index = int.Parse(index);
+                            int _index = string.IsNullOrEmpty(index) ? 1 : int.Parse(index);
                             if (_index == 1)
                             {
                                 index = "";
@@ -618,19 +618,17 @@ namespace Library
                             {
                                 int Skip = (PageNum - 1) * CurrentPageSize + 1;
                                 int Take = Skip + CurrentPageSize - 1;
-                                sql = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + index + " where " + Condition + ") tb where rownum between " + Skip + " and " + Take;
+                                sql = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + index + " where " + Condition + ") tb where rownum between " + Skip + " and " + Take;
                             }
                             else
                             {
-                                sql = "select top " + CurrentPageSize + " " + Fields + " from " + TableName + index + " where " + Condition + " order by " + OrderBy;
-
-                                dt.Rows.Add(CustomerSqlConn.dtable(sql, _connstr).Rows);
+                                sql = "select " + Fields + " from " + TableName + index + " where " + Condition + " order by " + OrderBy + " limit " + CurrentPageSize;
                             }
 
-                            DataTable other = CustomerSqlConn.dtable(sql, _connstr);
+                            DataTable other = CustomerSqlConn.dtable(sql, pc, _connstr);
                             if (other.Rows.Count > 0)
                             {
-                                dt.Rows.Add(other.Rows);
+                                dt.Merge(other);
                                 if (dt.Rows.Count >= PageSize)
                                 {
                                     break;
@@ -644,19 +642,19 @@ namespace Library
                         {
                             string table = tablelist.Rows[i]["TableEnName"].ToString();
                             string index = table.Replace(TableName, "");
-                            int _index = int.Parse(index);
+                            int _index = string.IsNullOrEmpty(index) ? 1 : int.Parse(index);
                             if (_index == 1)
                             {
                                 index = "";
                             }
                             int CurrentPageSize = PageSize - dt.Rows.Count;
 
-                            sql = "select top " + CurrentPageSize + " " + Fields + " from " + TableName + index + " where " + Condition + " order by " + OrderBy;
+                            sql = "select " + Fields + " from " + TableName + index + " where " + Condition + " order by " + OrderBy + " limit " + CurrentPageSize;
 
-                            DataTable opdt = CustomerSqlConn.dtable(sql, _connstr);
+                            DataTable opdt = CustomerSqlConn.dtable(sql, pc, _connstr);
                             if (opdt.Rows.Count > 0)
                             {
-                                dt.Rows.Add(opdt.Rows);
+                                dt.Merge(opdt);
                                 if (dt.Rows.Count >= PageSize)
                                 {
                                     break;
@@ -673,19 +671,19 @@ namespace Library
         public DataTable QueryDetail(string Fields,string TableName,string Condition)
         {
             DataTable dt = new DataTable();
-            DataTable tablelist = CustomerSqlConn.dtable("select TableEnName from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }, _connstr);
+            DataTable tablelist = CustomerSqlConn.dtable("select TableEnName from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }, _connstr);
             if (tablelist.Rows.Count>0)
             {
                 for (int i=0;i< tablelist.Rows.Count;i++)
                 {
                     string table= tablelist.Rows[i]["TableEnName"].ToString();
                     string index = table.Replace(TableName, "");
-                    int _index = int.Parse(index);
+                    int _index = string.IsNullOrEmpty(index) ? 1 : int.Parse(index);
                     if(_index==1)
                     {
                         index = "";
                     }
-                    string sql = "select top 1 "+Fields+" from "+TableName+index+" where "+Condition+" order by Id desc";
+                    string sql = "select "+Fields+" from "+TableName+index+" where "+Condition+" order by Id desc limit 1";
                     dt = CustomerSqlConn.dtable(sql, _connstr);
                     if(dt.Rows.Count>0)
                     {
@@ -712,7 +710,7 @@ namespace Library
         {
             if(Count>0)
             {
-                DataTable tablelist = CustomerSqlConn.dtable("select top 1 TableEnName,StartId,EndId from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }, _connstr);
+                DataTable tablelist = CustomerSqlConn.dtable("select TableEnName,StartId,EndId from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc limit 1", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }, _connstr);
                 if (tablelist.Rows.Count > 0)
                 {
                     string StartId = tablelist.Rows[0]["StartId"].ToString();
@@ -726,10 +724,8 @@ namespace Library
                             int _table = int.Parse(table)+1;
                             int _startid= int.Parse(EndId) + 1;
                             //复制表到一个新表
-                            CustomerSqlConn.op("select * into "+ TableName+ _table + " from "+ TableName + " where 1=2;"
-                                +"ALTER TABLE "+TableName+ _table + " drop column Id;"
-                                +"ALTER TABLE "+TableName+ _table + " add Id int IDENTITY(" + StartId + ",1) not null;"
-                                + "Alter table " + TableName + _table + " add primary key(Id)", _connstr);
+                            CustomerSqlConn.op("create table "+ TableName+ _table + " like "+ TableName + ";"
+                                +"ALTER TABLE "+TableName+ _table + " auto_increment=" + _startid, _connstr);
                             TableName = TableName + _table;
                             CustomerSqlConn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values (?TableEnName,"+ _startid.ToString() + "," + _startid.ToString() + ")", new MySqlParameter[] { SetSqlParameter("TableEnName", MySqlDbType.VarChar, TableName) }, _connstr);
                         }
@@ -739,10 +735,9 @@ namespace Library
                     {
                         int _newid = int.Parse(EndId) + 1;
                         CustomerSqlConn.op("update sys_BigTableList set EndId="+ _newid.ToString()+" where TableEnName=?TableEnName", new MySqlParameter[] { SetSqlParameter("TableEnName", MySqlDbType.VarChar, tablelist.Rows[0]["TableEnName"].ToString()) }, _connstr);
-
+                        TableName = tablelist.Rows[0]["TableEnName"].ToString();
                     }
                 }
-                TableName = tablelist.Rows[0]["TableEnName"].ToString();
             }
 
             return TableName;

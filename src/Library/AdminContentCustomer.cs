@@ -489,14 +489,14 @@ namespace Library
 
             List<MySqlParameter> ParameterList = new List<MySqlParameter>();
             ParameterList.Add(SetSqlParameter("TableName", MySqlDbType.VarString, TableName + "%"));
-            DataTable table1 = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like ?TableName order by TableEnName desc", ParameterList.ToArray());
+            DataTable table1 = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like ?TableName order by StartId desc", ParameterList.ToArray());
             if (table1.Rows.Count > 0)
             {
                 for (int i = 0; i < table1.Rows.Count; i++)
                 {
                     string tabel2name = table1.Rows[i]["TableEnName"].ToString();
                     string remake = tabel2name.Replace(TableName, "");
-                    int remake1 = int.Parse(remake);
+                    int remake1 = string.IsNullOrEmpty(remake) ? 1 : int.Parse(remake);
                     if (remake1 == 1)
                     {
                         remake = "";
@@ -540,7 +540,7 @@ namespace Library
         /// 传入任何分表之后的表名，都可以返回最新的分表名
         /// 程序由5部分组成
         /// 1、判断字段个数，个数够了就跳转到第3步
-        /// 2、建立一个结构相同的新表，删除Id主键，新增Id标记列
+        /// 2、建立一个结构相同的新表，Id从新表的起始Id开始自增
         /// 3、在大表索引表里结束老表的使用
         /// 4、在大表分表索引表里代表建立新表
         /// 5、把表名进行拼接，应用里可以查询到最新的Id，倒查可以查到对应的表名
@@ -553,7 +553,7 @@ namespace Library
             {
                 List<MySqlParameter> LikeParameterList = new List<MySqlParameter>();
                 LikeParameterList.Add(SetSqlParameter("TableName", MySqlDbType.VarString, TableName + "%"));
-                DataTable dic = dbconn.dtable("select TableEnName,StartId,EndId from sys_BigTableList where TableEnName like ?TableName order by TableEnName desc limit 1", LikeParameterList.ToArray());
+                DataTable dic = dbconn.dtable("select TableEnName,StartId,EndId from sys_BigTableList where TableEnName like ?TableName order by StartId desc limit 1", LikeParameterList.ToArray());
                 if (dic.Rows.Count > 0)
                 {
                     string StartId = dic.Rows[0]["StartId"].ToString();
@@ -565,10 +565,8 @@ namespace Library
                         {
                             int remake2 = int.Parse(remake) + 1;
                             int EndId1 = int.Parse(EndId) + 1;
-                            dbconn.op("select * into " + TableName + remake2 + " from " + TableName + " where 1=2;" +
-                                "ALTER TABLE " + TableName + remake2 + " drop column Id;" +
-                                "ALTER TABLE " + TableName + remake2 + " add Id int IDENTITY(" + (StartId) + ",1) not null;" +
-                                "Alter table " + TableName + remake2 + " add primary key(Id)");
+                            dbconn.op("create table " + TableName + remake2 + " like " + TableName + ";" +
+                                "ALTER TABLE " + TableName + remake2 + " auto_increment=" + (EndId1));
                             TableName = TableName + remake2;
                             List<MySqlParameter> InsertParameterList = new List<MySqlParameter>();
                             InsertParameterList.Add(SetSqlParameter("TableEnName", MySqlDbType.VarString, TableName));
@@ -581,9 +579,9 @@ namespace Library
                         List<MySqlParameter> UpdateParameterList = new List<MySqlParameter>();
                         UpdateParameterList.Add(SetSqlParameter("TableEnName", MySqlDbType.VarString, dic.Rows[0]["TableEnName"].ToString()));
                         dbconn.op("update sys_BigTableList set EndId=" + EndId2 + " where TableEnName=?TableEnName", UpdateParameterList.ToArray());
+                        TableName = dic.Rows[0]["TableEnName"].ToString();
                     }
                 }
-                TableName = dic.Rows[0]["TableEnName"].ToString();
             }
             return TableName;
         }

@@ -248,7 +248,7 @@ namespace Library
             DataTable dt = new DataTable();
             if (IsPartition == "1")
             {
-                dt = QueryList("*", TableName, "1=1" + conditions, OrderBy, PageNum, PageSize);
+                dt = QueryList("*", TableName, "1=1" + conditions, OrderBy, PageNum, PageSize, paras.ToArray());
             }
             else
             {
@@ -620,13 +620,13 @@ namespace Library
         /// <param name="PageNum">页码</param>
         /// <param name="PageSize">页大小</param>
         /// <returns></returns>
-        public DataTable QueryList(string Fields, string TableName, string Condition, string OrderBy, int PageNum, int PageSize)
+        public DataTable QueryList(string Fields, string TableName, string Condition, string OrderBy, int PageNum, int PageSize, params MySqlParameter[] pc)
         {
             DataTable DtTable = new DataTable();
 
             DataTable dt = OtherMySqlConn.dtable(
                 "select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate" +
-                " from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc",
+                " from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc",
                 new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }
             );
             if (dt.Rows.Count > 0)
@@ -638,13 +638,13 @@ namespace Library
                     {
                         int startRownum = (PageNum - 1) * PageSize + 1;
                         int endRownum = startRownum + PageSize - 1;
-                        sql = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + " where " + Condition + ") tb where rownum between " + startRownum + " and " + endRownum;
+                        sql = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + " where " + Condition + ") tb where rownum between " + startRownum + " and " + endRownum;
                     }
                     else
                     {
-                        sql = "select top " + PageSize + " " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy;
+                        sql = "select " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy + " limit " + PageSize;
                     }
-                    DtTable = OtherMySqlConn.dtable(sql);
+                    DtTable = OtherMySqlConn.dtable(sql, pc);
                 }
                 else
                 {
@@ -656,7 +656,7 @@ namespace Library
                             //分表表名加数字
                             string dtTableName = dt.Rows[i]["TableEnName"].ToString();
                             string realTableAppend = dtTableName.Replace(TableName, "");
-                            int intTableAppend = int.Parse(realTableAppend);
+                            int intTableAppend = string.IsNullOrEmpty(realTableAppend) ? 1 : int.Parse(realTableAppend);
                             if (intTableAppend == 1) { realTableAppend = ""; }
 
                             int surplus = PageSize - DtTable.Rows.Count;
@@ -664,17 +664,16 @@ namespace Library
                             {
                                 int startRownum = (PageNum - 1) * surplus + 1;
                                 int endRownum = startRownum + surplus - 1;
-                                sql = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + realTableAppend + " where " + Condition + ") tb where rownum between " + startRownum + " and " + endRownum;
+                                sql = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + realTableAppend + " where " + Condition + ") tb where rownum between " + startRownum + " and " + endRownum;
                             }
                             else
                             {
-                                sql = "select top " + surplus + " " + Fields + " from " + TableName + realTableAppend + " where " + Condition + " order by " + OrderBy;
-                                DtTable.Rows.Add(OtherMySqlConn.dtable(sql).Rows);
+                                sql = "select " + Fields + " from " + TableName + realTableAppend + " where " + Condition + " order by " + OrderBy + " limit " + surplus;
                             }
-                            DataTable tempDt = OtherMySqlConn.dtable(sql);
+                            DataTable tempDt = OtherMySqlConn.dtable(sql, pc);
                             if (tempDt.Rows.Count > 0)
                             {
-                                DtTable.Rows.Add(tempDt.Rows);
+                                DtTable.Merge(tempDt);
                                 if (DtTable.Rows.Count >= PageSize)
                                 {
                                     break;
@@ -689,15 +688,15 @@ namespace Library
                             //分表表名加数字
                             string dtTableName = dt.Rows[i]["TableEnName"].ToString();
                             string realTableAppend = dtTableName.Replace(TableName, "");
-                            int intTableAppend = int.Parse(realTableAppend);
+                            int intTableAppend = string.IsNullOrEmpty(realTableAppend) ? 1 : int.Parse(realTableAppend);
                             if (intTableAppend == 1) { realTableAppend = ""; }
 
                             int surplus = PageSize - DtTable.Rows.Count;
-                            sql = "select top " + surplus + " " + Fields + " from " + TableName + realTableAppend + " where " + Condition + " order by " + OrderBy;
-                            DataTable tempDt = OtherMySqlConn.dtable(sql);
+                            sql = "select " + Fields + " from " + TableName + realTableAppend + " where " + Condition + " order by " + OrderBy + " limit " + surplus;
+                            DataTable tempDt = OtherMySqlConn.dtable(sql, pc);
                             if (tempDt.Rows.Count > 0)
                             {
-                                DtTable.Rows.Add(tempDt.Rows);
+                                DtTable.Merge(tempDt);
                                 if (DtTable.Rows.Count >= PageSize)
                                 {
                                     break;
@@ -724,7 +723,7 @@ namespace Library
 
             DataTable dt = OtherMySqlConn.dtable(
                 "select TableEnName" +
-                " from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc",
+                " from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc",
                 new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }
             );
             if (dt.Rows.Count > 0)
@@ -734,10 +733,10 @@ namespace Library
                     //分表表名加数字
                     string dtTableName = dt.Rows[i]["TableEnName"].ToString();
                     string realTableAppend = dtTableName.Replace(TableName, "");
-                    int intTableAppend = int.Parse(realTableAppend);
+                    int intTableAppend = string.IsNullOrEmpty(realTableAppend) ? 1 : int.Parse(realTableAppend);
                     if (intTableAppend == 1) { realTableAppend = ""; }
 
-                    string sql = "select top 1 " + Fields + " from " + TableName + realTableAppend + " where " + Condition + " order by Id desc";
+                    string sql = "select " + Fields + " from " + TableName + realTableAppend + " where " + Condition + " order by Id desc limit 1";
                     DtTable = OtherMySqlConn.dtable(sql);
                     if (DtTable.Rows.Count > 0)
                     {
@@ -762,7 +761,7 @@ namespace Library
 
             DataTable dt = OtherMySqlConn.dtable(
                 "select TableEnName" +
-                " from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') and StartId>=?Id and EndId<=?Id",
+                " from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') and StartId<=?Id and EndId>=?Id",
                 new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName), SetSqlParameter("Id", MySqlDbType.VarChar, Id) }
             );
             if (dt.Rows.Count > 0)
@@ -785,8 +784,8 @@ namespace Library
             if (Count > 0)
             {
                 DataTable dt = OtherMySqlConn.dtable(
-                    "select top 1 TableEnName,StartId,EndId" +
-                    " from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc",
+                    "select TableEnName,StartId,EndId" +
+                    " from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc limit 1",
                     new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.VarChar, TableName) }
                 );
                 if (dt.Rows.Count > 0)
@@ -802,10 +801,8 @@ namespace Library
                             int intTableAppend = int.Parse(tableAppend) + 1;
                             int newEndId = int.Parse(endId) + 1;
                             //新建表
-                            OtherMySqlConn.op("select * into " + TableName + intTableAppend.ToString() + " from " + TableName + " where 1=2;" +
-                                "ALTER TABLE " + TableName + intTableAppend.ToString() + " drop column Id;" +
-                                "ALTER TABLE " + TableName + intTableAppend.ToString() + " add Id int IDENTITY(" + startId + ",1) not null;" +
-                                "Alter table " + TableName + intTableAppend.ToString() + " add primary key(Id)"
+                            OtherMySqlConn.op("create table " + TableName + intTableAppend.ToString() + " like " + TableName + ";" +
+                                "ALTER TABLE " + TableName + intTableAppend.ToString() + " auto_increment=" + newEndId.ToString()
                             );
                             TableName = TableName + intTableAppend.ToString();
                             //插入PubBigTableList
@@ -819,9 +816,9 @@ namespace Library
                         int newEndId = int.Parse(endId) + 1;
                         OtherMySqlConn.op("update sys_BigTableList set EndId=" + newEndId.ToString() + " where TableEnName=?TableEnName",
                             new MySqlParameter[] { SetSqlParameter("TableEnName", MySqlDbType.VarChar, dt.Rows[0]["TableEnName"].ToString()) });
+                        TableName = dt.Rows[0]["TableEnName"].ToString();
                     }
                 }
-                TableName = dt.Rows[0]["TableEnName"].ToString();
             }
 
             return TableName;

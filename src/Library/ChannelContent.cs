@@ -192,7 +192,7 @@ namespace Library
             DataTable dt = new DataTable();
             if (IsPartition == "1")
             {
-                dt = QueryList("*", TableName, "1=1" + condition, OrderBy, PageNum, PageSize);
+                dt = QueryList("*", TableName, "1=1" + condition, OrderBy, PageNum, PageSize, ps.ToArray());
             }
             else
             {
@@ -479,10 +479,10 @@ namespace Library
         /**
          * 获取未分表的信息列表
          * */
-        public DataTable QueryList(string Fields, string TableName, string Condition, string OrderBy, int PageNum, int PageSize)
+        public DataTable QueryList(string Fields, string TableName, string Condition, string OrderBy, int PageNum, int PageSize, params MySqlParameter[] pc)
         {
             DataTable dtData = new DataTable();
-            DataTable dt = dbconn.dtable("select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.String, TableName) });
+            DataTable dt = dbconn.dtable("select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.String, TableName) });
             if (dt.Rows.Count > 0)
             {
                 if (dt.Rows.Count == 1)
@@ -492,13 +492,13 @@ namespace Library
                     {
                         int startrownum = (PageNum - 1) * PageSize + 1;
                         int endrownum = startrownum + PageSize - 1;
-                        sql = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + " where " + Condition + ") tb where rownum between " + startrownum.ToString() + " and " + endrownum.ToString();
+                        sql = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + " where " + Condition + ") tb where rownum between " + startrownum.ToString() + " and " + endrownum.ToString();
                     }
                     else
                     {
-                        sql = "select top " + PageSize.ToString() + " " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy;
+                        sql = "select " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy + " limit " + PageSize.ToString();
                     }
-                    dtData = dbconn.dtable(sql);
+                    dtData = dbconn.dtable(sql, pc);
                 }
                 else
                 {
@@ -509,7 +509,7 @@ namespace Library
                         {
                             string _TableName = dt.Rows[i]["TableEnName"].ToString();
                             string tableLastNum = _TableName.Replace(TableName, "");
-                            int lastnum = int.Parse(tableLastNum);
+                            int lastnum = string.IsNullOrEmpty(tableLastNum) ? 1 : int.Parse(tableLastNum);
                             if (lastnum == 1)
                             {
                                 tableLastNum = "";
@@ -520,17 +520,16 @@ namespace Library
                             {
                                 int startrownum = (PageNum - 1) * _TopRecord + 1;
                                 int endrownum = startrownum + _TopRecord - 1;
-                                sql = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + tableLastNum + " where " + Condition + ") tb where rownum between " + startrownum.ToString() + " and " + endrownum.ToString();
+                                sql = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + tableLastNum + " where " + Condition + ") tb where rownum between " + startrownum.ToString() + " and " + endrownum.ToString();
                             }
                             else
                             {
-                                sql = "select top " + _TopRecord.ToString() + " " + Fields + " from " + TableName + tableLastNum + " where " + Condition + " order by " + OrderBy;
-                                dtData.Rows.Add(dbconn.dtable(sql).Rows);
+                                sql = "select " + Fields + " from " + TableName + tableLastNum + " where " + Condition + " order by " + OrderBy + " limit " + _TopRecord.ToString();
                             }
-                            DataTable _dt = dbconn.dtable(sql);
+                            DataTable _dt = dbconn.dtable(sql, pc);
                             if (_dt.Rows.Count > 0)
                             {
-                                dtData.Rows.Add(_dt.Rows);
+                                dtData.Merge(_dt);
                                 if (dtData.Rows.Count >= PageSize)
                                 {
                                     break;
@@ -544,18 +543,18 @@ namespace Library
                         {
                             string _TableName = dt.Rows[i]["TableEnName"].ToString();
                             string tableLastNum = _TableName.Replace(TableName, "");
-                            int lastnum = int.Parse(tableLastNum);
+                            int lastnum = string.IsNullOrEmpty(tableLastNum) ? 1 : int.Parse(tableLastNum);
                             if (lastnum == 1)
                             {
                                 tableLastNum = "";
                             }
 
                             int _TopRecord = PageSize - dtData.Rows.Count;
-                            sql = "select top " + _TopRecord.ToString() + " " + Fields + " from " + TableName + tableLastNum + " where " + Condition + " order by " + OrderBy;
-                            DataTable _dt = dbconn.dtable(sql);
+                            sql = "select " + Fields + " from " + TableName + tableLastNum + " where " + Condition + " order by " + OrderBy + " limit " + _TopRecord.ToString();
+                            DataTable _dt = dbconn.dtable(sql, pc);
                             if (_dt.Rows.Count > 0)
                             {
-                                dtData.Rows.Add(_dt.Rows);
+                                dtData.Merge(_dt);
                                 if (dtData.Rows.Count >= PageSize)
                                 {
                                     break;
@@ -574,20 +573,20 @@ namespace Library
         public DataTable QueryDetail(string Fields, string TableName, string Condition)
         {
             DataTable dtData = new DataTable();
-            DataTable dt = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.String, TableName) });
+            DataTable dt = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.String, TableName) });
             if (dt.Rows.Count > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     string _TableName = dt.Rows[i]["TableEnName"].ToString();
                     string tableLastNum = _TableName.Replace(TableName, "");
-                    int lastnum = int.Parse(tableLastNum);
+                    int lastnum = string.IsNullOrEmpty(tableLastNum) ? 1 : int.Parse(tableLastNum);
                     if (lastnum == 1)
                     {
                         tableLastNum = "";
                     }
 
-                    string sql = "select top 1 " + Fields + " from " + TableName + tableLastNum + " where " + Condition + " order by Id desc";
+                    string sql = "select " + Fields + " from " + TableName + tableLastNum + " where " + Condition + " order by Id desc limit 1";
                     dtData = dbconn.dtable(sql);
                     if (dtData.Rows.Count > 0)
                     {
@@ -616,7 +615,7 @@ namespace Library
         {
             if (Count > 0)
             {
-                DataTable dt = dbconn.dtable("select top 1 TableEnName,StartId,EndId from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by TableEnName desc", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.String, TableName) });
+                DataTable dt = dbconn.dtable("select TableEnName,StartId,EndId from sys_BigTableList where TableEnName like CONCAT(?TableName,'%') order by StartId desc limit 1", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.String, TableName) });
                 if (dt.Rows.Count > 0)
                 {
                     string StartId = dt.Rows[0]["StartId"].ToString();
@@ -631,7 +630,7 @@ namespace Library
                         {
                             int tablenum = int.Parse(tableLastNum) + 1;
                             int newStartId = int.Parse(EndId) + 1;
-                            dbconn.op("select * into " + TableName + tablenum.ToString() + " from " + TableName + " where 1=2;ALTER TABLE " + TableName + tablenum.ToString() + " drop column Id;ALTER TABLE " + TableName + tablenum.ToString() + " add Id int IDENTITY(" + StartId + ",1) not null;Alter table " + TableName + tablenum.ToString() + " add primary key(Id)");
+                            dbconn.op("create table " + TableName + tablenum.ToString() + " like " + TableName + ";ALTER TABLE " + TableName + tablenum.ToString() + " auto_increment=" + newStartId.ToString());
                             TableName = TableName + tablenum.ToString();
                             dbconn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values (?TableName," + newStartId.ToString() + "," + newStartId.ToString() + ")", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.String, TableName) });
 
@@ -641,9 +640,9 @@ namespace Library
                     {
                         int newNum = int.Parse(EndId) + 1;
                         dbconn.op("update sys_BigTableList set EndId=" + newNum.ToString() + " where TableEnName=?TableName", new MySqlParameter[] { SetSqlParameter("TableName", MySqlDbType.String, dt.Rows[0]["TableEnName"].ToString()) });
+                        TableName = dt.Rows[0]["TableEnName"].ToString();
                     }
                 }
-                TableName = dt.Rows[0]["TableEnName"].ToString();
             }
             return TableName;
         }

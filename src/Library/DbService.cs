@@ -91,12 +91,12 @@ namespace Library
             {
                 int skipNum = (PageNum - 1) * PageSize;
 
-                SqlStr = "select " + Fields + " from " + TableName + RelationTable + " where 1=1" + Cond + " order by " + OrderBy + " limit " + skipNum.ToString() + "," + PageSize.ToString();
+                SqlStr = "select " + Fields + " from " + TableName + RelationTable + " where 1=1" + Cond + (string.IsNullOrEmpty(OrderBy) ? "" : " order by " + OrderBy) + " limit " + skipNum.ToString() + "," + PageSize.ToString();
 
             }
             else
             {
-                SqlStr = "select " + Fields + " from " + TableName + RelationTable + " where 1=1" + Cond + " order by " + OrderBy + " limit " + PageSize.ToString();
+                SqlStr = "select " + Fields + " from " + TableName + RelationTable + " where 1=1" + Cond + (string.IsNullOrEmpty(OrderBy) ? "" : " order by " + OrderBy) + " limit " + PageSize.ToString();
             }
             resultData = CustomerSqlConn.dtable(SqlStr, _connstr);
 
@@ -510,7 +510,7 @@ namespace Library
         {
             DataTable dt = new DataTable();
 
-            var tbs = CustomerSqlConn.dtable("select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate from sys_BigTableList where TableEnName like '" + TableName + "%' order by TableEnName desc", _connstr);
+            var tbs = CustomerSqlConn.dtable("select TableEnName,StartId,EndId,StartCreateDate,EndCreateDate from sys_BigTableList where TableEnName like '" + TableName + "%' order by StartId desc", _connstr);
             if (tbs.Rows.Count > 0)
             {
                 if (tbs.Rows.Count == 1)//只有1个表
@@ -520,11 +520,11 @@ namespace Library
                     {
                         int start = (PageNum - 1) * PageSize + 1;
                         int end = start + PageSize - 1;
-                        SqlStr = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + " where " + Condition + ") tb where rownum between " + start.ToString() + " and " + end.ToString();
+                        SqlStr = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + " where " + Condition + ") tb where rownum between " + start.ToString() + " and " + end.ToString();
                     }
                     else
                     {
-                        SqlStr = "select top " + PageSize.ToString() + " " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy;
+                        SqlStr = "select " + Fields + " from " + TableName + " where " + Condition + " order by " + OrderBy + " limit " + PageSize.ToString();
                     }
                     dt = CustomerSqlConn.dtable(SqlStr, _connstr);
                 }
@@ -537,7 +537,7 @@ namespace Library
                         {
                             string tbName = tbs.Rows[n]["TableEnName"].ToString();
                             string endStr = tbName.Replace(TableName, "");
-                            int endStrNum = int.Parse(endStr);
+                            int endStrNum = string.IsNullOrEmpty(endStr) ? 1 : int.Parse(endStr);
                             if (endStrNum == 1)
                             {
                                 endStr = "";
@@ -547,17 +547,16 @@ namespace Library
                             {
                                 int start = (PageNum - 1) * skipNum + 1;
                                 int end = start + skipNum - 1;
-                                SqlStr = "select * from (select ROW_NUMBER() over (order by " + OrderBy + ") as rownum," + Fields + " from " + TableName + endStr + " where " + Condition + ") tb where rownum between " + start.ToString() + " and " + end.ToString();
+                                SqlStr = "select * from (select " + Fields + ",ROW_NUMBER() over (order by " + OrderBy + ") as rownum from " + TableName + endStr + " where " + Condition + ") tb where rownum between " + start.ToString() + " and " + end.ToString();
                             }
                             else
                             {
-                                SqlStr = "select top " + skipNum.ToString() + " " + Fields + " from " + TableName + endStr + " where " + Condition + " order by " + OrderBy;
-                                dt.Rows.Add(CustomerSqlConn.dtable(SqlStr, _connstr).Rows);
+                                SqlStr = "select " + Fields + " from " + TableName + endStr + " where " + Condition + " order by " + OrderBy + " limit " + skipNum.ToString();
                             }
                             var result = CustomerSqlConn.dtable(SqlStr, _connstr);
                             if (result.Rows.Count > 0)
                             {
-                                dt.Rows.Add(result.Rows);
+                                dt.Merge(result);
                                 if (dt.Rows.Count >= PageSize)
                                 {
                                     break;
@@ -571,17 +570,17 @@ namespace Library
                         {
                             string tbName = tbs.Rows[n]["TableEnName"].ToString();
                             string endStr = tbName.Replace(TableName, "");
-                            int endStrNum = int.Parse(endStr);
+                            int endStrNum = string.IsNullOrEmpty(endStr) ? 1 : int.Parse(endStr);
                             if (endStrNum == 1)
                             {
                                 endStr = "";
                             }
                             int skipNum = PageSize - dt.Rows.Count;
-                            SqlStr = "select top " + skipNum.ToString() + " " + Fields + " from " + TableName + endStr + " where " + Condition + " order by " + OrderBy;
+                            SqlStr = "select " + Fields + " from " + TableName + endStr + " where " + Condition + " order by " + OrderBy + " limit " + skipNum.ToString();
                             var result = CustomerSqlConn.dtable(SqlStr, _connstr);
                             if (result.Rows.Count > 0)
                             {
-                                dt.Rows.Add(result.Rows);
+                                dt.Merge(result);
                                 if (dt.Rows.Count >= PageSize)
                                 {
                                     break;
@@ -606,19 +605,19 @@ namespace Library
         {
             DataTable dt = new DataTable();
 
-            var tbs = CustomerSqlConn.dtable("select TableEnName from sys_BigTableList where TableEnName like '" + TableName + "%' order by TableEnName desc", _connstr);
+            var tbs = CustomerSqlConn.dtable("select TableEnName from sys_BigTableList where TableEnName like '" + TableName + "%' order by StartId desc", _connstr);
             if (tbs.Rows.Count > 0)
             {
                 for (int n = 0; n < tbs.Rows.Count; n++)
                 {
                     string tbName = tbs.Rows[n]["TableEnName"].ToString();
                     string endStr = tbName.Replace(TableName, "");
-                    int endStrNum = int.Parse(endStr);
+                    int endStrNum = string.IsNullOrEmpty(endStr) ? 1 : int.Parse(endStr);
                     if (endStrNum == 1)
                     {
                         endStr = "";
                     }
-                    string SqlStr = "select top 1 " + Fields + " from " + TableName + endStr + " where " + Condition + " order by Id desc";
+                    string SqlStr = "select " + Fields + " from " + TableName + endStr + " where " + Condition + " order by Id desc limit 1";
                     dt = CustomerSqlConn.dtable(SqlStr, _connstr);
                     if (dt.Rows.Count > 0)
                     {
@@ -738,7 +737,7 @@ namespace Library
         {
             if (Count > 0)
             {
-                var bigTable = CustomerSqlConn.dtable("select top 1 TableEnName,StartId,EndId from sys_BigTableList where TableEnName like '" + TableName + "%' order by TableEnName desc", _connstr);
+                var bigTable = CustomerSqlConn.dtable("select TableEnName,StartId,EndId from sys_BigTableList where TableEnName like '" + TableName + "%' order by StartId desc limit 1", _connstr);
                 if (bigTable.Rows.Count > 0)
                 {
                     string StartId = bigTable.Rows[0]["StartId"].ToString();
@@ -750,10 +749,8 @@ namespace Library
                         {
                             int newTableNameNo = int.Parse(TableNameNo) + 1;
                             int newStartId = int.Parse(EndId) + 1;
-                            CustomerSqlConn.op("select * into " + TableName + newTableNameNo.ToString() + " from " + TableName + " where 1=2;"
-                                + "ALTER TABLE " + TableName + newTableNameNo.ToString() + " drop column Id;"
-                                + "ALTER TABLE " + TableName + newTableNameNo.ToString() + " add Id int IDENTITY(" + StartId + ",1) not null;"
-                                + "Alter table " + TableName + newTableNameNo.ToString() + " add primary key(Id)", _connstr);
+                            CustomerSqlConn.op("create table " + TableName + newTableNameNo.ToString() + " like " + TableName + ";"
+                                + "ALTER TABLE " + TableName + newTableNameNo.ToString() + " auto_increment=" + newStartId.ToString(), _connstr);
                             TableName += newTableNameNo.ToString();
                             CustomerSqlConn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values ('" + TableName + "'," + newStartId.ToString() + "," + newStartId.ToString() + ")", _connstr);
                         }
@@ -762,9 +759,9 @@ namespace Library
                     {
                         int NewEndId = int.Parse(EndId) + 1;
                         CustomerSqlConn.op("update sys_BigTableList set EndId=" + NewEndId.ToString() + " where TableEnName='" + bigTable.Rows[0]["TableEnName"].ToString() + "'", _connstr);
+                        TableName = bigTable.Rows[0]["TableEnName"].ToString();
                     }
                 }
-                TableName = bigTable.Rows[0]["TableEnName"].ToString();
             }
             return TableName;
         }
