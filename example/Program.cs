@@ -1,4 +1,4 @@
-// A few of the library's jobs called as a site would call them (run: dotnet run --project example).
+// A few of the library's calls, made as a site would make them (run: dotnet run --project example).
 using System.Security.Cryptography;
 using Alipay;
 using Library;

@@ -27,7 +27,7 @@ namespace Library.Tests
         }
 
         /// <summary>
-        /// The url-encoded k=v&amp;... string of the app-pay and app-login jobs, decoded in its order.
+        /// The url-encoded k=v&amp;... string of the app-pay and app-login calls, decoded in its order.
         /// </summary>
         public static List<KeyValuePair<string, string>> Decode(string query)
         {
@@ -53,7 +53,7 @@ namespace Library.Tests
     }
 
     /// <summary>
-    /// Alipay jobs made locally: app-pay and app-login strings, payment notices, mobile-site payment (jobs 11-13, 17).
+    /// Alipay calls made locally: app-pay and app-login strings, payment notices, mobile-site payment.
     /// </summary>
     public class AlipayLocalTests
     {
@@ -197,7 +197,7 @@ namespace Library.Tests
     }
 
     /// <summary>
-    /// Alipay jobs that call the gateway: transfer, web login, trade, refund, user profile (jobs 14-16, 18, 19).
+    /// Alipay calls that go to the gateway: transfer, web login, trade, refund, user profile.
     /// </summary>
     public class AlipayGatewayTests : IClassFixture<GatewayFixture>
     {

@@ -8,9 +8,9 @@ using Xunit;
 namespace Library.Tests
 {
     /// <summary>
-    /// Form controls, page templates, request signature and WeChat-pay XML: jobs 7, 8, 9 and 20.
+    /// Form controls, page templates, request signature and WeChat-pay XML.
     /// </summary>
-    public class PageJobTests
+    public class PageTests
     {
         [Fact]
         public void FormControlsRenderEncodedValuesAndSelections()

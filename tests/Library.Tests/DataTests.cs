@@ -8,10 +8,10 @@ using Xunit;
 namespace Library.Tests
 {
     /// <summary>
-    /// Settings, SQL, cache and crypto helpers, back-office classes and SMS: jobs 1-6 and 10.
+    /// Settings, SQL, cache and crypto helpers, back-office classes and SMS.
     /// Needs MariaDB on 127.0.0.1 (README: bash .ci/services).
     /// </summary>
-    public class DataJobTests
+    public class DataTests
     {
         private static readonly string Table = "t_" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
@@ -25,7 +25,7 @@ namespace Library.Tests
             return new MySqlParameter("?" + name, value);
         }
 
-        static DataJobTests()
+        static DataTests()
         {
             dbconnNoAuth.op("create table " + Table + " (Id int auto_increment primary key, Title varchar(50), Sort int default 0, Status int default 1, AddDate datetime, UpdateDate datetime)");
         }
