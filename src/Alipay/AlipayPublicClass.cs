@@ -59,8 +59,8 @@ namespace Alipay
 
         public string PayCallBack(string publickey, bool IsRedis = false)
         {
-            StreamReader str = new StreamReader(_context.Request.Body);
-            string BackContent = str.ReadLine();
+            StreamReader reader = new StreamReader(_context.Request.Body);
+            string BackContent = reader.ReadLine();
             Library.function.WriteLog(BackContent, "支付宝回调日志");
 
             string result = "fail";
@@ -123,7 +123,7 @@ namespace Alipay
                     string out_trade_no = dic["out_trade_no"];
                     string alipay_trade_no = dic["trade_no"];
                     string trade_status = dic["trade_status"];
-                    if (trade_status == "TRADE_FINISHED" || trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_SUCCESS") //普通即时到账的交易状态为“TRADE_SUCCESS”
+                    if (trade_status == "TRADE_FINISHED" || trade_status == "TRADE_SUCCESS") //普通即时到账的交易状态为“TRADE_SUCCESS”
                     {
                         if (IsRedis)
                         {
@@ -144,16 +144,16 @@ namespace Alipay
         /// <summary>
         /// 返回参数转数组
         /// </summary>
-        /// <param name="canshu"></param>
+        /// <param name="content"></param>
         /// <returns></returns>
-        private SortedDictionary<string, string> GetRequestPost(string canshu)
+        private SortedDictionary<string, string> GetRequestPost(string content)
         {
             SortedDictionary<string, string> sPara = new SortedDictionary<string, string>();
-            var temp = canshu.Split('&');
-            foreach (var da in temp)
+            var pairs = content.Split('&');
+            foreach (var pair in pairs)
             {
-                var tempc = da.Split('=');
-                sPara.Add(tempc[0], HttpUtility.UrlDecode(tempc[1]));
+                var kv = pair.Split('=');
+                sPara.Add(kv[0], HttpUtility.UrlDecode(kv[1]));
             }
             return sPara;
         }
@@ -211,19 +211,19 @@ namespace Alipay
         {
             try
             {
-                string auth_code = (string)_context.Request.Query["auth_code"];
+                string auth_code = _context.Request.Query["auth_code"];
                 if (string.IsNullOrEmpty(auth_code))
                 {
                     _context.Response.Clear();
-                    string url2 = string.Format("https://openauth.alipay.com/oauth2/publicAppAuthorize.htm?app_id={0}&scope=auth_base&redirect_uri={1}", AppId, return_url);
-                    _context.Response.Redirect(url2);
+                    string url = string.Format("https://openauth.alipay.com/oauth2/publicAppAuthorize.htm?app_id={0}&scope=auth_base&redirect_uri={1}", AppId, return_url);
+                    _context.Response.Redirect(url);
                     return;
                 }
                 IAopClient client = new DefaultAopClient("https://openapi.alipay.com/gateway.do", AppId, PrivateKey, "json", "1.0", "RSA2", PublicKey, "UTF-8", false);
-                AlipaySystemOauthTokenRequest request2 = new AlipaySystemOauthTokenRequest();
-                request2.GrantType = "authorization_code";
-                request2.Code = auth_code;
-                AlipaySystemOauthTokenResponse oauthTokenResponse = client.Execute(request2);
+                AlipaySystemOauthTokenRequest oauthTokenRequest = new AlipaySystemOauthTokenRequest();
+                oauthTokenRequest.GrantType = "authorization_code";
+                oauthTokenRequest.Code = auth_code;
+                AlipaySystemOauthTokenResponse oauthTokenResponse = client.Execute(oauthTokenRequest);
                 string AlipayUserId = oauthTokenResponse.AlipayUserId;
                 string AlipayShortUserId = oauthTokenResponse.UserId;
                 if (IsDES)
@@ -256,23 +256,23 @@ namespace Alipay
         {
             try
             {
-                string auth_code = (string)_context.Request.Query["auth_code"];
+                string auth_code = _context.Request.Query["auth_code"];
                 if (string.IsNullOrEmpty(auth_code))
                 {
                     _context.Response.Clear();
-                    string url2 = string.Format("https://openauth.alipay.com/oauth2/publicAppAuthorize.htm?app_id={0}&scope=auth_userinfo&redirect_uri={1}", AppId, return_url);
-                    _context.Response.Redirect(url2);
+                    string url = string.Format("https://openauth.alipay.com/oauth2/publicAppAuthorize.htm?app_id={0}&scope=auth_userinfo&redirect_uri={1}", AppId, return_url);
+                    _context.Response.Redirect(url);
                     return;
                 }
                 IAopClient client = new DefaultAopClient("https://openapi.alipay.com/gateway.do", AppId, PrivateKey, "json", "1.0", "RSA2", PublicKey, "UTF-8", false);
-                AlipaySystemOauthTokenRequest request2 = new AlipaySystemOauthTokenRequest();
-                request2.GrantType = "authorization_code";
-                request2.Code = auth_code;
-                AlipaySystemOauthTokenResponse oauthTokenResponse = client.Execute(request2);
+                AlipaySystemOauthTokenRequest oauthTokenRequest = new AlipaySystemOauthTokenRequest();
+                oauthTokenRequest.GrantType = "authorization_code";
+                oauthTokenRequest.Code = auth_code;
+                AlipaySystemOauthTokenResponse oauthTokenResponse = client.Execute(oauthTokenRequest);
                 string AlipayUserId = oauthTokenResponse.AlipayUserId;
-                string AlipayShortUserId= oauthTokenResponse.UserId;
-                AlipayUserInfoShareRequest request = new AlipayUserInfoShareRequest();
-                AlipayUserInfoShareResponse userinfoResponse = client.Execute(request, oauthTokenResponse.AccessToken);
+                string AlipayShortUserId = oauthTokenResponse.UserId;
+                AlipayUserInfoShareRequest userinfoRequest = new AlipayUserInfoShareRequest();
+                AlipayUserInfoShareResponse userinfoResponse = client.Execute(userinfoRequest, oauthTokenResponse.AccessToken);
                 if (IsDES)
                 {
                     Library.function.WriteCookie(_context, "AlipayUserId", AlipayUserId);
@@ -435,14 +435,14 @@ namespace Alipay
         public string GetAlipayUserInfo(string Code,string AppId, string PrivateKey, string PublicKey)
         {
             IAopClient client = new DefaultAopClient("https://openapi.alipay.com/gateway.do", AppId, PrivateKey, "json", "1.0", "RSA2", PublicKey, "UTF-8", false);
-            AlipaySystemOauthTokenRequest request2 = new AlipaySystemOauthTokenRequest();
-            request2.GrantType = "authorization_code";
-            request2.Code = Code;
-            AlipaySystemOauthTokenResponse oauthTokenResponse = client.Execute(request2);
+            AlipaySystemOauthTokenRequest oauthTokenRequest = new AlipaySystemOauthTokenRequest();
+            oauthTokenRequest.GrantType = "authorization_code";
+            oauthTokenRequest.Code = Code;
+            AlipaySystemOauthTokenResponse oauthTokenResponse = client.Execute(oauthTokenRequest);
 
             Library.function.WriteLog(oauthTokenResponse.Body, "获取支付宝用户信息");
-            AlipayUserInfoShareRequest request = new AlipayUserInfoShareRequest();
-            AlipayUserInfoShareResponse userinfoResponse = client.Execute(request, oauthTokenResponse.AccessToken);
+            AlipayUserInfoShareRequest userinfoRequest = new AlipayUserInfoShareRequest();
+            AlipayUserInfoShareResponse userinfoResponse = client.Execute(userinfoRequest, oauthTokenResponse.AccessToken);
             Library.function.WriteLog(userinfoResponse.Body, "获取支付宝用户信息");
             string json = "{";
             json = json + "\"UserId\":\"" + HttpUtility.JavaScriptStringEncode(oauthTokenResponse.UserId) + "\",";

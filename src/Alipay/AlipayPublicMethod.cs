@@ -326,28 +326,28 @@ namespace Alipay
         public string GetAlipayUserInfo(string Code, string AppId, string PrivateKey, string PublicKey)
         {
             IAopClient client = new DefaultAopClient("https://openapi.alipay.com/gateway.do", AppId, PrivateKey, "json", "1.0", "RSA2", PublicKey, "UTF-8", false);
-            AlipaySystemOauthTokenRequest request = new AlipaySystemOauthTokenRequest();
-            request.GrantType = "authorization_code";
-            request.Code = Code;
+            AlipaySystemOauthTokenRequest oauthTokenRequest = new AlipaySystemOauthTokenRequest();
+            oauthTokenRequest.GrantType = "authorization_code";
+            oauthTokenRequest.Code = Code;
             // This exchanges the authorization code for an access token and user ids.
-            AlipaySystemOauthTokenResponse response = client.Execute(request);
+            AlipaySystemOauthTokenResponse oauthTokenResponse = client.Execute(oauthTokenRequest);
 
-            Library.function.WriteLog(response.Body, "获取支付宝用户信息");
-            AlipayUserInfoShareRequest request1 = new AlipayUserInfoShareRequest();
+            Library.function.WriteLog(oauthTokenResponse.Body, "获取支付宝用户信息");
+            AlipayUserInfoShareRequest userinfoRequest = new AlipayUserInfoShareRequest();
             // The profile request is authorized with the access token from the previous call.
-            AlipayUserInfoShareResponse response1 = client.Execute(request1, response.AccessToken);
-            Library.function.WriteLog(response1.Body, "获取支付宝用户信息");
+            AlipayUserInfoShareResponse userinfoResponse = client.Execute(userinfoRequest, oauthTokenResponse.AccessToken);
+            Library.function.WriteLog(userinfoResponse.Body, "获取支付宝用户信息");
 
             // UserId and AlipayUserId come from the token response, and the rest from the profile
             // response. Null fields are written as empty strings.
             string json = "{";
-            json += "\"UserId\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response.UserId) + "\",";
-            json += "\"AlipayUserId\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response.AlipayUserId) + "\",";
-            json += "\"NickName\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.NickName) + "\",";
-            json += "\"Avatar\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.Avatar) + "\",";
-            json += "\"Gender\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.Gender) + "\",";
-            json += "\"Province\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.Province) + "\",";
-            json += "\"City\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(response1.City) + "\"";
+            json += "\"UserId\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(oauthTokenResponse.UserId) + "\",";
+            json += "\"AlipayUserId\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(oauthTokenResponse.AlipayUserId) + "\",";
+            json += "\"NickName\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(userinfoResponse.NickName) + "\",";
+            json += "\"Avatar\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(userinfoResponse.Avatar) + "\",";
+            json += "\"Gender\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(userinfoResponse.Gender) + "\",";
+            json += "\"Province\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(userinfoResponse.Province) + "\",";
+            json += "\"City\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(userinfoResponse.City) + "\"";
             json += "}";
 
             return json;
