@@ -332,12 +332,12 @@ namespace Library
                 }
                 list.Add(dic);
             }
-            Dictionary<string, object> rton = new Dictionary<string, object>();
-            rton.Add("code", 0);
-            rton.Add("msg", "");
-            rton.Add("count", count);
-            rton.Add("data", list);
-            return rton;
+            Dictionary<string, object> result = new Dictionary<string, object>();
+            result.Add("code", 0);
+            result.Add("msg", "");
+            result.Add("count", count);
+            result.Add("data", list);
+            return result;
         }
 
         /// <summary>

@@ -677,13 +677,13 @@ namespace Library
                 for (int i=0;i< tablelist.Rows.Count;i++)
                 {
                     string table= tablelist.Rows[i]["TableEnName"].ToString();
-                    string index = table.Replace(TableName, "");
-                    int _index = string.IsNullOrEmpty(index) ? 1 : int.Parse(index);
-                    if(_index==1)
+                    string tableLastNum = table.Replace(TableName, "");
+                    int lastnum = string.IsNullOrEmpty(tableLastNum) ? 1 : int.Parse(tableLastNum);
+                    if(lastnum==1)
                     {
-                        index = "";
+                        tableLastNum = "";
                     }
-                    string sql = "select "+Fields+" from "+TableName+index+" where "+Condition+" order by Id desc limit 1";
+                    string sql = "select "+Fields+" from "+TableName+tableLastNum+" where "+Condition+" order by Id desc limit 1";
                     dt = CustomerSqlConn.dtable(sql, _connstr);
                     if(dt.Rows.Count>0)
                     {
@@ -718,16 +718,16 @@ namespace Library
 
                     if(int.Parse(EndId) - int.Parse(StartId) - 1>=Count)
                     {
-                        string table = tablelist.Rows[0]["TableEnName"].ToString().Replace(TableName, "");
-                        if(!string.IsNullOrEmpty(table))
+                        string tableLastNum = tablelist.Rows[0]["TableEnName"].ToString().Replace(TableName, "");
+                        if(!string.IsNullOrEmpty(tableLastNum))
                         {
-                            int _table = int.Parse(table)+1;
-                            int _startid= int.Parse(EndId) + 1;
+                            int tablenum = int.Parse(tableLastNum)+1;
+                            int newStartId= int.Parse(EndId) + 1;
                             //复制表到一个新表
-                            CustomerSqlConn.op("create table "+ TableName+ _table + " like "+ TableName + ";"
-                                +"ALTER TABLE "+TableName+ _table + " auto_increment=" + _startid, _connstr);
-                            TableName = TableName + _table;
-                            CustomerSqlConn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values (?TableEnName,"+ _startid.ToString() + "," + _startid.ToString() + ")", new MySqlParameter[] { SetSqlParameter("TableEnName", MySqlDbType.VarChar, TableName) }, _connstr);
+                            CustomerSqlConn.op("create table "+ TableName+ tablenum + " like "+ TableName + ";"
+                                +"ALTER TABLE "+TableName+ tablenum + " auto_increment=" + newStartId, _connstr);
+                            TableName = TableName + tablenum;
+                            CustomerSqlConn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values (?TableEnName,"+ newStartId.ToString() + "," + newStartId.ToString() + ")", new MySqlParameter[] { SetSqlParameter("TableEnName", MySqlDbType.VarChar, TableName) }, _connstr);
                         }
 
                     }

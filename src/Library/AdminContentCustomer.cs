@@ -494,14 +494,14 @@ namespace Library
             {
                 for (int i = 0; i < table1.Rows.Count; i++)
                 {
-                    string tabel2name = table1.Rows[i]["TableEnName"].ToString();
-                    string remake = tabel2name.Replace(TableName, "");
-                    int remake1 = string.IsNullOrEmpty(remake) ? 1 : int.Parse(remake);
-                    if (remake1 == 1)
+                    string tableEnName = table1.Rows[i]["TableEnName"].ToString();
+                    string tableLastNum = tableEnName.Replace(TableName, "");
+                    int lastnum = string.IsNullOrEmpty(tableLastNum) ? 1 : int.Parse(tableLastNum);
+                    if (lastnum == 1)
                     {
-                        remake = "";
+                        tableLastNum = "";
                     }
-                    string sql = "select " + Fields + " from " + TableName + remake + " where " + Condition + " order by Id desc limit 1";
+                    string sql = "select " + Fields + " from " + TableName + tableLastNum + " where " + Condition + " order by Id desc limit 1";
                     table = dbconn.dtable(sql);
                     if (table.Rows.Count > 0)
                     {
@@ -553,21 +553,21 @@ namespace Library
             {
                 List<MySqlParameter> LikeParameterList = new List<MySqlParameter>();
                 LikeParameterList.Add(SetSqlParameter("TableName", MySqlDbType.VarString, TableName + "%"));
-                DataTable dic = dbconn.dtable("select TableEnName,StartId,EndId from sys_BigTableList where TableEnName like ?TableName order by StartId desc limit 1", LikeParameterList.ToArray());
-                if (dic.Rows.Count > 0)
+                DataTable dt = dbconn.dtable("select TableEnName,StartId,EndId from sys_BigTableList where TableEnName like ?TableName order by StartId desc limit 1", LikeParameterList.ToArray());
+                if (dt.Rows.Count > 0)
                 {
-                    string StartId = dic.Rows[0]["StartId"].ToString();
-                    string EndId = dic.Rows[0]["EndId"].ToString();
+                    string StartId = dt.Rows[0]["StartId"].ToString();
+                    string EndId = dt.Rows[0]["EndId"].ToString();
                     if ((int.Parse(EndId) - int.Parse(StartId) - 1) >= Count)//够了，分表
                     {
-                        string remake = dic.Rows[0]["TableEnName"].ToString().Replace(TableName, "");
-                        if (!string.IsNullOrEmpty(remake))
+                        string tableLastNum = dt.Rows[0]["TableEnName"].ToString().Replace(TableName, "");
+                        if (!string.IsNullOrEmpty(tableLastNum))
                         {
-                            int remake2 = int.Parse(remake) + 1;
+                            int tablenum = int.Parse(tableLastNum) + 1;
                             int EndId1 = int.Parse(EndId) + 1;
-                            dbconn.op("create table " + TableName + remake2 + " like " + TableName + ";" +
-                                "ALTER TABLE " + TableName + remake2 + " auto_increment=" + (EndId1));
-                            TableName = TableName + remake2;
+                            dbconn.op("create table " + TableName + tablenum + " like " + TableName + ";" +
+                                "ALTER TABLE " + TableName + tablenum + " auto_increment=" + (EndId1));
+                            TableName = TableName + tablenum;
                             List<MySqlParameter> InsertParameterList = new List<MySqlParameter>();
                             InsertParameterList.Add(SetSqlParameter("TableEnName", MySqlDbType.VarString, TableName));
                             dbconn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values (?TableEnName," + EndId1 + "," + EndId1 + ")", InsertParameterList.ToArray());
@@ -577,9 +577,9 @@ namespace Library
                     {
                         int EndId2 = int.Parse(EndId) + 1;
                         List<MySqlParameter> UpdateParameterList = new List<MySqlParameter>();
-                        UpdateParameterList.Add(SetSqlParameter("TableEnName", MySqlDbType.VarString, dic.Rows[0]["TableEnName"].ToString()));
+                        UpdateParameterList.Add(SetSqlParameter("TableEnName", MySqlDbType.VarString, dt.Rows[0]["TableEnName"].ToString()));
                         dbconn.op("update sys_BigTableList set EndId=" + EndId2 + " where TableEnName=?TableEnName", UpdateParameterList.ToArray());
-                        TableName = dic.Rows[0]["TableEnName"].ToString();
+                        TableName = dt.Rows[0]["TableEnName"].ToString();
                     }
                 }
             }

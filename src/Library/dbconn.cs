@@ -177,10 +177,7 @@ namespace Library
             {
                 return;
             }
-            MemoryCache myCache = cache;
-
-
-            myCache.Set(key, val, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(10)));
+            cache.Set(key, val, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(10)));
 
         }
         /// <summary>
@@ -194,10 +191,7 @@ namespace Library
             {
                 return;
             }
-            MemoryCache myCache = cache;
-
-
-            myCache.Set(key, val, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(minutes)));
+            cache.Set(key, val, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(minutes)));
 
         }
 
@@ -207,10 +201,7 @@ namespace Library
             {
                 return;
             }
-            MemoryCache myCache = cache;
-
-
-            myCache.Set(key, val, new MemoryCacheEntryOptions().SetAbsoluteExpiration(endtime));
+            cache.Set(key, val, new MemoryCacheEntryOptions().SetAbsoluteExpiration(endtime));
         }
         /// <summary>
         /// 获得缓存
@@ -224,10 +215,9 @@ namespace Library
                 return "";
             }
             string str = "";
-            MemoryCache myCache = cache;
-            if (myCache.Get(key) != null)
+            if (cache.Get(key) != null)
             {
-                str = myCache.Get(key).ToString();
+                str = cache.Get(key).ToString();
             }
 
             return str;
@@ -239,10 +229,9 @@ namespace Library
                 return "";
             }
             Object str = "";
-            MemoryCache myCache = cache;
-            if (myCache.Get(key) != null)
+            if (cache.Get(key) != null)
             {
-                str = myCache.Get(key);
+                str = cache.Get(key);
             }
 
             return str;

@@ -299,12 +299,11 @@ namespace Library
                         condition = "where 1=1" + condition;
                     }
                     fields = fields.Trim(',');
-                    string wherestr = table;
-                    string strsql = "select " + fields + " from " + wherestr + " " + condition + " order by " + orderby + " limit " + endlimit;
+                    string strsql = "select " + fields + " from " + table + " " + condition + " order by " + orderby + " limit " + endlimit;
                     if (int.Parse(startlimit) > 1)
                     {
                         int startcount = int.Parse(startlimit) - 1;
-                        strsql = "select " + fields + " from " + wherestr + " " + condition + " order by " + orderby + " limit " + startcount + "," + endlimit;
+                        strsql = "select " + fields + " from " + table + " " + condition + " order by " + orderby + " limit " + startcount + "," + endlimit;
                     }
                     DataTable newdt = dbconn.dtable(strsql);
                     string strinnerhtml = "";
@@ -554,12 +553,11 @@ namespace Library
                     {
                         fields = "*";
                     }
-                    string wherestr = table;
-                    string strsql = "select " + fields + " from " + wherestr + " " + condition + " order by " + orderby + " limit " + endlimit;
+                    string strsql = "select " + fields + " from " + table + " " + condition + " order by " + orderby + " limit " + endlimit;
                     if (int.Parse(startlimit) > 1)
                     {
                         int startcount = int.Parse(startlimit) - 1;
-                        strsql = "select " + fields + " from " + wherestr + " " + condition + " order by " + orderby + " limit " + startcount + "," + endlimit;
+                        strsql = "select " + fields + " from " + table + " " + condition + " order by " + orderby + " limit " + startcount + "," + endlimit;
                     }
                     DataTable newdt = dbconn.dtable(strsql);
                     string strinnerhtml = "";
@@ -569,7 +567,7 @@ namespace Library
                         newdtcount++;
                         string innerhtml = loop;
                         innerhtml = innerhtml.Replace("{$" + showname + "['num']}", newdtcount.ToString());
-                        if (wherestr == "Articles" || wherestr == "Products" || wherestr == "Col")
+                        if (table == "Articles" || table == "Products" || table == "Col")
                         {
                             string temstr = dr["Url"].ToString();
                             if (string.IsNullOrEmpty(temstr))
