@@ -279,12 +279,12 @@ namespace Library
                 datas.Add(templist);
             }
 
-            Dictionary<string, object> dic1 = new Dictionary<string, object>();
-            dic1.Add("code", 0);
-            dic1.Add("msg", "");
-            dic1.Add("count", count);
-            dic1.Add("data", datas);
-            return dic1;
+            Dictionary<string, object> result = new Dictionary<string, object>();
+            result.Add("code", 0);
+            result.Add("msg", "");
+            result.Add("count", count);
+            result.Add("data", datas);
+            return result;
         }
 
         /// <summary>
@@ -489,12 +489,12 @@ namespace Library
 
             List<MySqlParameter> ParameterList = new List<MySqlParameter>();
             ParameterList.Add(SetSqlParameter("TableName", MySqlDbType.VarString, TableName + "%"));
-            DataTable table1 = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like ?TableName order by StartId desc", ParameterList.ToArray());
-            if (table1.Rows.Count > 0)
+            DataTable tablelist = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like ?TableName order by StartId desc", ParameterList.ToArray());
+            if (tablelist.Rows.Count > 0)
             {
-                for (int i = 0; i < table1.Rows.Count; i++)
+                for (int i = 0; i < tablelist.Rows.Count; i++)
                 {
-                    string tableEnName = table1.Rows[i]["TableEnName"].ToString();
+                    string tableEnName = tablelist.Rows[i]["TableEnName"].ToString();
                     string tableLastNum = tableEnName.Replace(TableName, "");
                     int lastnum = string.IsNullOrEmpty(tableLastNum) ? 1 : int.Parse(tableLastNum);
                     if (lastnum == 1)
@@ -524,12 +524,12 @@ namespace Library
             List<MySqlParameter> ParameterList = new List<MySqlParameter>();
             ParameterList.Add(SetSqlParameter("TableName", MySqlDbType.VarString, TableName + "%"));
             ParameterList.Add(SetSqlParameter("Id", MySqlDbType.VarString, Id));
-            DataTable table1 = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like ?TableName and StartId<=?Id and EndId>=?Id", ParameterList.ToArray());
-            if (table1.Rows.Count > 0)
+            DataTable tablelist = dbconn.dtable("select TableEnName from sys_BigTableList where TableEnName like ?TableName and StartId<=?Id and EndId>=?Id", ParameterList.ToArray());
+            if (tablelist.Rows.Count > 0)
             {
                 List<MySqlParameter> IdParameterList = new List<MySqlParameter>();
                 IdParameterList.Add(SetSqlParameter("Id", MySqlDbType.VarString, Id));
-                string sql = "select " + Fields + " from " + table1.Rows[0]["TableEnName"].ToString() + " where Id=?Id";
+                string sql = "select " + Fields + " from " + tablelist.Rows[0]["TableEnName"].ToString() + " where Id=?Id";
                 table = dbconn.dtable(sql, IdParameterList.ToArray());
             }
             return table;
@@ -564,21 +564,21 @@ namespace Library
                         if (!string.IsNullOrEmpty(tableLastNum))
                         {
                             int tablenum = int.Parse(tableLastNum) + 1;
-                            int EndId1 = int.Parse(EndId) + 1;
+                            int newStartId = int.Parse(EndId) + 1;
                             dbconn.op("create table " + TableName + tablenum + " like " + TableName + ";" +
-                                "ALTER TABLE " + TableName + tablenum + " auto_increment=" + (EndId1));
+                                "ALTER TABLE " + TableName + tablenum + " auto_increment=" + newStartId);
                             TableName = TableName + tablenum;
                             List<MySqlParameter> InsertParameterList = new List<MySqlParameter>();
                             InsertParameterList.Add(SetSqlParameter("TableEnName", MySqlDbType.VarString, TableName));
-                            dbconn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values (?TableEnName," + EndId1 + "," + EndId1 + ")", InsertParameterList.ToArray());
+                            dbconn.op("insert into sys_BigTableList (TableEnName,StartId,EndId) values (?TableEnName," + newStartId + "," + newStartId + ")", InsertParameterList.ToArray());
                         }
                     }
                     else//继续
                     {
-                        int EndId2 = int.Parse(EndId) + 1;
+                        int newEndId = int.Parse(EndId) + 1;
                         List<MySqlParameter> UpdateParameterList = new List<MySqlParameter>();
                         UpdateParameterList.Add(SetSqlParameter("TableEnName", MySqlDbType.VarString, dt.Rows[0]["TableEnName"].ToString()));
-                        dbconn.op("update sys_BigTableList set EndId=" + EndId2 + " where TableEnName=?TableEnName", UpdateParameterList.ToArray());
+                        dbconn.op("update sys_BigTableList set EndId=" + newEndId + " where TableEnName=?TableEnName", UpdateParameterList.ToArray());
                         TableName = dt.Rows[0]["TableEnName"].ToString();
                     }
                 }

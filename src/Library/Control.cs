@@ -34,7 +34,7 @@ namespace Library
             for (int i = 0; i < items.Length; i++)
             {
                 string strI = "";
-                if (items[i].Split('*')[0].ToString() == val)
+                if (items[i].Split('*')[0] == val)
                 {
                     strI = " selected=\"selected\"";
                 }

@@ -102,10 +102,10 @@ namespace Library
 
             int count = 0;
 
-            var result = CustomerSqlConn.dtable("select count(1) from " + TableName + " where 1=1" + Cond, _connstr);
-            if (result.Rows.Count > 0)
+            var countdt = CustomerSqlConn.dtable("select count(1) from " + TableName + " where 1=1" + Cond, _connstr);
+            if (countdt.Rows.Count > 0)
             {
-                count = int.Parse(result.Rows[0][0].ToString());
+                count = int.Parse(countdt.Rows[0][0].ToString());
             }
 
             List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
@@ -127,12 +127,12 @@ namespace Library
                 list.Add(keys);
             }
 
-            Dictionary<string, object> result1 = new Dictionary<string, object>();
-            result1.Add("code", 0);
-            result1.Add("msg", "");
-            result1.Add("count", count);
-            result1.Add("data", list);
-            return result1;
+            Dictionary<string, object> result = new Dictionary<string, object>();
+            result.Add("code", 0);
+            result.Add("msg", "");
+            result.Add("count", count);
+            result.Add("data", list);
+            return result;
         }
         /// <summary>
         /// 数据添加

@@ -1161,14 +1161,14 @@ namespace Library
                 }
 
                 Content = Content.Replace("{$Table}", table);
-                string t1 = dr["SeoTitle"].ToString();
-                string t2 = dr["SeoKeyword"].ToString();
-                string t3 = dr["SeoDescription"].ToString();
-                string t6 = dr["CreateDate"].ToString();
-                Content = Content.Replace("{$" + table + "['SeoTitle']}", t1);
-                Content = Content.Replace("{$" + table + "['SeoKeyword']}", t2);
-                Content = Content.Replace("{$" + table + "['SeoDescription']}", t3);
-                Content = Content.Replace("{$" + table + "['CreateDate']}", DateTime.Parse(t6).ToString("yyyy-MM-dd HH:mm:ss"));
+                string seoTitle = dr["SeoTitle"].ToString();
+                string seoKeyword = dr["SeoKeyword"].ToString();
+                string seoDescription = dr["SeoDescription"].ToString();
+                string createDate = dr["CreateDate"].ToString();
+                Content = Content.Replace("{$" + table + "['SeoTitle']}", seoTitle);
+                Content = Content.Replace("{$" + table + "['SeoKeyword']}", seoKeyword);
+                Content = Content.Replace("{$" + table + "['SeoDescription']}", seoDescription);
+                Content = Content.Replace("{$" + table + "['CreateDate']}", DateTime.Parse(createDate).ToString("yyyy-MM-dd HH:mm:ss"));
                 foreach (DataColumn dc in dt.Columns)
                 {
                     string temstr = dr[dc.ColumnName].ToString();
